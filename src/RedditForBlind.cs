@@ -115,7 +115,7 @@ namespace reddit_for_blind
             // The monitor is told when the stored user settings change.
             PersistenceManager.RegisterOnUpdate(PersistedID.UserSettings, MonitorManager);
 
-            if (SettingsManager.UserSettings.MonitorInbox == MonitorInbox.UnreadInbox)
+            if (SettingsManager.UserSettings.MonitorInbox == YesNo.Yes)
                 MonitorManager.MonitorUnread();
         }
 

@@ -6,7 +6,6 @@ using reddit_for_blind.Models;
 using Reddit;
 using reddit_for_blind.Interfaces;
 using Reddit.Controllers;
-using reddit_for_blind.CommandCategories.Messages;
 
 namespace reddit_for_blind.Managers
 {

@@ -28,19 +28,19 @@ namespace reddit_for_blind.Managers
 			// Each kind takes five consecutive PersistedID values starting at its _1 member, so
 			// list index 0 maps to variant 1 and index 4 to variant 5.
 			PostTemplators = Enumerable.Range(
-						(int)PersistedID.Template_Filter_Post_Text_1,
+						(int)PersistedID.PostTemplate1,
 						5)
 						.Cast<PersistedID>()
 						.Select(LoadPostTemplate)
 						.ToList();
 			CommentTemplators = Enumerable.Range(
-						(int)PersistedID.Template_Filter_Comment_Text_1,
+						(int)PersistedID.CommentTemplate1,
 						5)
 						.Cast<PersistedID>()
 						.Select(LoadCommentTemplate)
 						.ToList();
 			MessageTemplators = Enumerable.Range(
-						(int)PersistedID.Template_Filter_Message_Text_1,
+						(int)PersistedID.MessageTemplate1,
 						5)
 						.Cast<PersistedID>()
 						.Select(LoadMessageTemplate)
@@ -48,13 +48,13 @@ namespace reddit_for_blind.Managers
 			// The same fifteen IDs are registered so that FileUpdated can swap a single template
 			// without reloading the rest.
 			var persistedIDs = Enumerable.Range(
-						(int)PersistedID.Template_Filter_Post_Text_1,
+						(int)PersistedID.PostTemplate1,
 						5)
 						.Concat(Enumerable.Range(
-						(int)PersistedID.Template_Filter_Comment_Text_1,
+						(int)PersistedID.CommentTemplate1,
 						5))
 						.Concat(Enumerable.Range(
-						(int)PersistedID.Template_Filter_Message_Text_1,
+						(int)PersistedID.MessageTemplate1,
 						5))
 						.Cast <PersistedID>();
 			foreach (var id in persistedIDs)
@@ -120,17 +120,17 @@ namespace reddit_for_blind.Managers
 
 		private static bool IsPostTemplate(PersistedID id)
 		{
-			return id >= PersistedID.Template_Filter_Post_Text_1 && id <= PersistedID.Template_Filter_Post_Text_5;
+			return id >= PersistedID.PostTemplate1 && id <= PersistedID.PostTemplate5;
 		}
 
 		private static bool IsCommentTemplate(PersistedID id)
 		{
-			return id >= PersistedID.Template_Filter_Comment_Text_1 && id <= PersistedID.Template_Filter_Comment_Text_5;
+			return id >= PersistedID.CommentTemplate1 && id <= PersistedID.CommentTemplate5;
 		}
 
 		private static bool IsMessageTemplate(PersistedID id)
 		{
-			return id >= PersistedID.Template_Filter_Message_Text_1 && id <= PersistedID.Template_Filter_Message_Text_5;
+			return id >= PersistedID.MessageTemplate1 && id <= PersistedID.MessageTemplate5;
 		}
 
 		/// <summary>
@@ -142,17 +142,17 @@ namespace reddit_for_blind.Managers
 			var id_int = (int)id;
 			if (IsPostTemplate(id))
 			{
-				PostTemplators[id_int - (int)PersistedID.Template_Filter_Post_Text_1] = TemplateParser.ParsePostTemplate(newValue);
+				PostTemplators[id_int - (int)PersistedID.PostTemplate1] = TemplateParser.ParsePostTemplate(newValue);
 			}
 
 			if (IsCommentTemplate(id))
 			{
-				CommentTemplators[id_int - (int)PersistedID.Template_Filter_Comment_Text_1] = TemplateParser.ParseCommentTemplate(newValue);
+				CommentTemplators[id_int - (int)PersistedID.CommentTemplate1] = TemplateParser.ParseCommentTemplate(newValue);
 			}
 
 			if (IsMessageTemplate(id))
 			{
-				MessageTemplators[id_int - (int)PersistedID.Template_Filter_Message_Text_1] = TemplateParser.ParseMessageTemplate(newValue);
+				MessageTemplators[id_int - (int)PersistedID.MessageTemplate1] = TemplateParser.ParseMessageTemplate(newValue);
 			}
 		}
 	}

@@ -356,7 +356,7 @@ namespace reddit_for_blind.Managers
 					yield return new MenuItem($"Go to tab {i + 1}")
 					{
 						Confirm = () => GoToTab(iCopy + 1),
-						Tag = (ActionType.GoToTabStart + i).ToString()
+						Tag = (ActionType.GoToTab1 + i).ToString()
 					};
 				}
 			}

@@ -17,7 +17,7 @@ namespace reddit_for_blind.Models
         public Func<T, List<T>> LoadAfter { get; }
         private int CurrentPos = -1;
 
-        public StreamedContainer(List<T> initialItems, Func<T, List<T>> LoadItemsBefore, Func<T, List<T>> LoadItemsAfter, Func<T, bool> postFilter = null)
+        public StreamedContainer(List<T> initialItems, Func<T, List<T>> LoadItemsBefore = null, Func<T, List<T>> LoadItemsAfter = null, Func<T, bool> postFilter = null)
         {
             StreamedItems = initialItems?.Where(i => postFilter == null || postFilter(i)).ToList() ?? new List<T>();
             LoadBefore = WrapWithTimer(LoadItemsBefore, postFilter, false);

@@ -8,6 +8,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.IO;
 using System.Windows;
+using ITelemetry = reddit_for_blind.Interfaces.ITelemetry;
 
 namespace RedditForBlindWPF
 {

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace reddit_for_blind.Storage
 {
@@ -80,7 +81,7 @@ namespace reddit_for_blind.Storage
                         keyMap.AddOrUpdateActionKeysMapping(actionType, keys);
                     }
 
-                    if(!Enum.TryParse(typeof(ActionType), line.Replace(":", ""), true, out var act))
+                    if(!Enum.TryParse<ActionType>(line.Replace(":", ""), true, out var act))
                     {
                         // An unknown action name skips its shortcut lines until the next header.
                         skip = true;
@@ -123,20 +124,20 @@ namespace reddit_for_blind.Storage
             var shift = false;
             var alt = false;
 
-            if (text.Contains("Ctrl+", StringComparison.InvariantCultureIgnoreCase))
+            if (text.IndexOf("Ctrl+", StringComparison.InvariantCultureIgnoreCase) >= 0)
             {
                 ctrl = true;
-                text = text.Replace("Ctrl+", "", StringComparison.InvariantCultureIgnoreCase);
+                text = Regex.Replace(text, @"Ctrl\+", "", RegexOptions.IgnoreCase);
             }
-            if (text.Contains("Shift+", StringComparison.InvariantCultureIgnoreCase))
+            if (text.IndexOf("Shift+", StringComparison.InvariantCultureIgnoreCase) >= 0)
             {
                 shift = true;
-                text = text.Replace("Shift+", "", StringComparison.InvariantCultureIgnoreCase);
+                text = Regex.Replace(text, @"Shift\+", "", RegexOptions.IgnoreCase);
             }
-            if (text.Contains("Alt+", StringComparison.InvariantCultureIgnoreCase))
+            if (text.IndexOf("Alt+", StringComparison.InvariantCultureIgnoreCase) >= 0)
             {
                 alt = true;
-                text = text.Replace("Alt+", "", StringComparison.InvariantCultureIgnoreCase);
+                text = Regex.Replace(text, @"Alt\+", "", RegexOptions.IgnoreCase);
             }
 
             var parsed = (System.Windows.Input.Key)System.Enum.Parse(typeof(System.Windows.Input.Key), text, true);

@@ -21,10 +21,7 @@ namespace reddit_for_blind.Telemetry
         public void AddOrUpdateContextProperties(string property, string value)
         {
             // Overwrites the value when the property is already present, so the latest call wins.
-            if(!Client.Context.GlobalProperties.TryAdd(property, value))
-            {
-                Client.Context.GlobalProperties[property] = value;
-            }
+            Client.Context.GlobalProperties[property] = value;
         }
 
         public void Flush() => Client.Flush();

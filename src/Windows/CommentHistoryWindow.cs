@@ -1,5 +1,4 @@
 using Reddit.Controllers;
-using reddit_for_blind.Core;
 using reddit_for_blind.Enums;
 using reddit_for_blind.Interfaces;
 using reddit_for_blind.Interfaces.Actions;
@@ -53,7 +52,7 @@ namespace reddit_for_blind.Windows
         {
             // Moving past either end does not wrap; at the edge the key is still reported as
             // handled and nothing changes.
-            if (!CommentHistory.Previous(out var newCom, ignoreWrap: true))
+            if (!CommentHistory.Previous(out var newCom, allowLoading: true))
                 return true;
             var newWindow = CreateCommentWindow(newCom);
             WindowManager.SetActiveWindowInCurrentTab(newWindow, false);
@@ -62,7 +61,7 @@ namespace reddit_for_blind.Windows
 
         public bool NavigateDown()
         {
-            if (!CommentHistory.Next(out var newCom, ignoreWrap: true))
+            if (!CommentHistory.Next(out var newCom, allowLoading: true))
             {
                 // An empty container on a failed move means the current sort returned nothing at
                 // all, which is worth announcing.
@@ -77,7 +76,7 @@ namespace reddit_for_blind.Windows
 
         public Window CreateCommentWindow(Comment comment, Window parent=null)
         {
-            var commentWindow = new CommentWindow(comment, closeOnLinkNavigation: false);
+            var commentWindow = new CommentWindow(comment, isOrphan: false);
             // Comments open with this history window as parent unless another is given, so leaving
             // a comment returns here.
             return commentWindow.SetParentAndInterfaces(parent: parent ?? this);
@@ -105,7 +104,7 @@ namespace reddit_for_blind.Windows
 
         public bool GoToTopOfList()
         {
-            if (!CommentHistory.First(out var newCom, ignoreWrap: true))
+            if (!CommentHistory.First(out var newCom, allowLoading: true))
                 return true;
             var newWindow = CreateCommentWindow(newCom);
             WindowManager.SetActiveWindowInCurrentTab(newWindow, false);
@@ -114,7 +113,7 @@ namespace reddit_for_blind.Windows
 
         public bool GoToBottomOfList()
         {
-            if (!CommentHistory.Last(out var newCom, ignoreWrap: true))
+            if (!CommentHistory.Last(out var newCom, allowLoading: true))
                 return true;
             var newWindow = CreateCommentWindow(newCom);
             WindowManager.SetActiveWindowInCurrentTab(newWindow, false);

@@ -98,7 +98,7 @@ namespace reddit_for_blind.Windows
                 isOrphan = false;
             }
             
-            WindowManager.SetActiveWindowInCurrentTab(Parent, preserveHistory: false);
+            WindowManager.SetActiveWindowInCurrentTab(Parent, setCurrentWindowAsWayPoint: false);
 
             return true;
         }
@@ -116,7 +116,7 @@ namespace reddit_for_blind.Windows
 
             // With no replies, the key press still counts as handled. The window stays, and the
             // cursor is dropped so Up and Down don't act on an empty list.
-            if (!Replies.Next(out var comment, loadIfNeeded: false))
+            if (!Replies.Next(out var comment, allowLoading: false))
             {
                 Replies = null;
                 return true;
@@ -127,7 +127,7 @@ namespace reddit_for_blind.Windows
 
             // preserveHistory is false, so moving between comments replaces the current view
             // instead of stacking on the back history.
-            WindowManager.SetActiveWindowInCurrentTab(newWindow, preserveHistory: false);
+            WindowManager.SetActiveWindowInCurrentTab(newWindow, setCurrentWindowAsWayPoint: false);
             
             return true;
         }
@@ -156,14 +156,14 @@ namespace reddit_for_blind.Windows
 
             // At the first reply this returns true, so the press is absorbed instead of being
             // passed to the parent.
-            if (!Replies.Previous(out var comment, loadIfNeeded: false))
+            if (!Replies.Previous(out var comment, allowLoading: false))
             {
                 return true;
             }
 
             var newWindow = CreateReplyWindow(comment);
 
-            WindowManager.SetActiveWindowInCurrentTab(newWindow, preserveHistory: false);
+            WindowManager.SetActiveWindowInCurrentTab(newWindow, setCurrentWindowAsWayPoint: false);
 
             return true;
         }
@@ -193,14 +193,14 @@ namespace reddit_for_blind.Windows
             }
 
             // At the last reply this returns true and the current window stays.
-            if (!Replies.Next(out var comment, loadIfNeeded: false))
+            if (!Replies.Next(out var comment, allowLoading: false))
             {
                 return true;
             }
 
             var newWindow = CreateReplyWindow(comment);
 
-            WindowManager.SetActiveWindowInCurrentTab(newWindow, preserveHistory: false);
+            WindowManager.SetActiveWindowInCurrentTab(newWindow, setCurrentWindowAsWayPoint: false);
 
             return true;
         }
@@ -274,7 +274,7 @@ namespace reddit_for_blind.Windows
                         {
                             var window = new SubredditPostsWindow(Reddit.Subreddit(subredditName).About(), SettingsManager).SetParentAndInterfaces(this);
 
-                            WindowManager.SetActiveWindowInCurrentTab(window, preserveHistory: true);
+                            WindowManager.SetActiveWindowInCurrentTab(window, setCurrentWindowAsWayPoint: true);
                             return true;
                         }
                         catch (Exception ex) when (ex is RedditForbiddenException || ex is RedditNotFoundException || ex is RedditBadRequestException)
@@ -331,14 +331,14 @@ namespace reddit_for_blind.Windows
                 return GoToTopOfList();
             }
 
-            if (!Replies.First(out var comment, loadIfNeeded: false))
+            if (!Replies.First(out var comment, allowLoading: false))
             {
                 return true;
             }
 
             var newWindow = CreateReplyWindow(comment);
 
-            WindowManager.SetActiveWindowInCurrentTab(newWindow, preserveHistory: false);
+            WindowManager.SetActiveWindowInCurrentTab(newWindow, setCurrentWindowAsWayPoint: false);
 
             return true;
         }
@@ -361,14 +361,14 @@ namespace reddit_for_blind.Windows
                 return GoToBottomOfList();
             }
 
-            if (!Replies.Last(out var comment, loadIfNeeded: false))
+            if (!Replies.Last(out var comment, allowLoading: false))
             {
                 return true;
             }
 
             var newWindow = CreateReplyWindow(comment);
 
-            WindowManager.SetActiveWindowInCurrentTab(newWindow, preserveHistory: false);
+            WindowManager.SetActiveWindowInCurrentTab(newWindow, setCurrentWindowAsWayPoint: false);
 
             return true;
         }
@@ -623,7 +623,7 @@ namespace reddit_for_blind.Windows
             {
                 var user = Reddit.User(Comment.Author).About();
                 var newWindow = CreateUserWindow(user);
-                WindowManager.SetActiveWindowInCurrentTab(newWindow, preserveHistory: true);
+                WindowManager.SetActiveWindowInCurrentTab(newWindow, setCurrentWindowAsWayPoint: true);
             }
             catch (Exception e) when (e is RedditBadRequestException || e is RedditNotFoundException || e is RedditForbiddenException)
             {
@@ -649,7 +649,7 @@ namespace reddit_for_blind.Windows
             // Opens the same comment as a fresh orphan with history kept. Left from it then
             // rebuilds the real parent chain instead of returning to this window.
             var newWindow = new CommentWindow(Comment, true).SetParentAndInterfaces(this);
-            WindowManager.SetActiveWindowInCurrentTab(newWindow, preserveHistory: true);
+            WindowManager.SetActiveWindowInCurrentTab(newWindow, setCurrentWindowAsWayPoint: true);
             return true;
         }
 
@@ -662,7 +662,7 @@ namespace reddit_for_blind.Windows
             
             // Opens the post the comment belongs to, keeping history so Back returns here.
             var newWindow = new PostWindow(Comment.Root, SettingsManager, true).SetParentAndInterfaces(this);
-            WindowManager.SetActiveWindowInCurrentTab(newWindow, preserveHistory: true);
+            WindowManager.SetActiveWindowInCurrentTab(newWindow, setCurrentWindowAsWayPoint: true);
             return true;
         }
 
@@ -723,7 +723,7 @@ namespace reddit_for_blind.Windows
                         return true;
                     }
 
-                    WindowManager.SetActiveWindowInCurrentTab(window, preserveHistory: false);
+                    WindowManager.SetActiveWindowInCurrentTab(window, setCurrentWindowAsWayPoint: false);
 
                     return true;
                 }

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using reddit_for_blind.Interfaces;
 using reddit_for_blind.Interfaces.Actions;
 using reddit_for_blind.Enums;
 

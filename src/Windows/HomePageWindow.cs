@@ -1,4 +1,5 @@
 using reddit_for_blind.Enums;
+using reddit_for_blind.Interfaces;
 using reddit_for_blind.Interfaces.Actions;
 using reddit_for_blind.Models;
 using reddit_for_blind.Utils;

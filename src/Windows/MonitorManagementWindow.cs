@@ -1,5 +1,4 @@
 using Reddit.Controllers;
-using reddit_for_blind.Constants;
 using reddit_for_blind.Interfaces;
 using reddit_for_blind.Interfaces.Actions;
 using reddit_for_blind.Managers;

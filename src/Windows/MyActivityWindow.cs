@@ -42,10 +42,10 @@ namespace reddit_for_blind.Windows
             Output = output;
             Filter = filter;
             Activity = new StreamedContainer<Post>(
-                container: GetActivity(),
-                loadBefore: null,
-                loadAfter: LoadActivityAfter,
-                loadFirst: null
+                initialItems: GetActivity(),
+                LoadItemsBefore: null,
+                LoadItemsAfter: LoadActivityAfter,
+                postFilter: null
                 );
         }
 

@@ -1,15 +1,12 @@
 using Reddit.Controllers;
 using Reddit.Controllers.EventArgs;
 using CommentOrPost = Reddit.Things.CommentOrPost;
-using reddit_for_blind.Constants;
 using reddit_for_blind.Enums;
-using reddit_for_blind.Extensions;
 using reddit_for_blind.Interfaces;
 using reddit_for_blind.Interfaces.Actions;
 using reddit_for_blind.Interfaces.Managers;
 using reddit_for_blind.Managers;
 using reddit_for_blind.Models;
-using reddit_for_blind.Services;
 using reddit_for_blind.Utils;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using static reddit_for_blind.App;
 
 namespace reddit_for_blind.Windows
 {

@@ -1,8 +1,8 @@
 using reddit_for_blind.Enums;
+using reddit_for_blind.Interfaces;
 using reddit_for_blind.Interfaces.Actions;
 using reddit_for_blind.Interfaces.Managers;
 using reddit_for_blind.Models;
-using reddit_for_blind.Renderers;
 using Reddit;
 using Reddit.Controllers;
 using System;

@@ -12,8 +12,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
-using Output = reddit_for_blind.Utils.StaticUtils.Output;
-using Input = reddit_for_blind.Utils.StaticUtils.Input;
 
 namespace reddit_for_blind.Windows
 {
@@ -1053,11 +1051,11 @@ namespace reddit_for_blind.Windows
             
             if (IsActive)
             {
-                for (ActionType action = ActionType.DefaultTemplate1;
-                action <= ActionType.DefaultTemplate5;
+                for (ActionType action = ActionType.MakeTemplate1Default;
+                action <= ActionType.MakeTemplate5Default;
                 action++)
                 {
-                    var template = action - ActionType.DefaultTemplate1 + 1; // 0-based index + 1
+                    var template = action - ActionType.MakeTemplate1Default + 1; // 0-based index + 1
                     yield return new MenuItem($"Make template {template} default")
                     {
                         Confirm = () => MakeTemplateDefault(template),

@@ -869,12 +869,12 @@ namespace reddit_for_blind.Windows
 
             if (IsActive && Inbox != null && Inbox.HasItems())
             {
-                for (var actionType = ActionType.TemplateA; actionType <= ActionType.TemplateE; actionType++)
+                for (var actionType = ActionType.Template1; actionType <= ActionType.Template5; actionType++)
                 {
                     // Maps the enum range onto template numbers starting at 1. For example,
-                    // TemplateA gives 1 and TemplateE gives 5, assuming the members are
+                    // Template1 gives 1 and Template5 gives 5, assuming the members are
                     // consecutive.
-                    var template = (int)actionType - (int)ActionType.TemplateA + 1;
+                    var template = (int)actionType - (int)ActionType.Template1 + 1;
                     // Each iteration declares a fresh template variable, so every lambda captures
                     // its own number and not the final loop value.
                     yield return new MenuItem($"Template {template}")
@@ -883,9 +883,9 @@ namespace reddit_for_blind.Windows
                         Tag = actionType.ToString()
                     };
                 }
-                for (var actionType = ActionType.MakeTemplateDefaultA; actionType <= ActionType.MakeTemplateDefaultE; actionType++)
+                for (var actionType = ActionType.MakeTemplate1Default; actionType <= ActionType.MakeTemplate5Default; actionType++)
                 {
-                    var template = (int)actionType - (int)ActionType.MakeTemplateDefaultA + 1;
+                    var template = (int)actionType - (int)ActionType.MakeTemplate1Default + 1;
                     yield return new MenuItem($"Make template {template} default")
                     {
                         Confirm = () => MakeTemplateDefault(template),

@@ -81,7 +81,7 @@ namespace reddit_for_blind.Windows
         {
             // When the container reports no move, the key press is still consumed (true) so it
             // does not fall through to other handlers.
-            if (!SRPosts.Previous(out var post, topOfListOutput: true))
+            if (!SRPosts.Previous(out var post, allowLoading: true))
                 return true;
 
             var w = CreatePostWindow(post, this);
@@ -91,7 +91,7 @@ namespace reddit_for_blind.Windows
 
         public bool NavigateDown()
         {
-            if (!SRPosts.Next(out var post, bottomOfListOutput: true))
+            if (!SRPosts.Next(out var post, allowLoading: true))
                 return true;
 
             var w = CreatePostWindow(post, this);
@@ -139,7 +139,7 @@ namespace reddit_for_blind.Windows
 
         public bool GoToTopOfList()
         {
-            if (!SRPosts.First(out var post, topOfListOutput: true))
+            if (!SRPosts.First(out var post, allowLoading: true))
                 return true;
 
             var w = CreatePostWindow(post, this);
@@ -149,7 +149,7 @@ namespace reddit_for_blind.Windows
 
         public bool GoToBottomOfList()
         {
-            if (!SRPosts.Last(out var post, bottomOfListOutput: true))
+            if (!SRPosts.Last(out var post, allowLoading: true))
                 return true;
 
             var w = CreatePostWindow(post, this);
@@ -206,7 +206,7 @@ namespace reddit_for_blind.Windows
             // Loads again rather than reusing the probe result, so a successful change makes two
             // requests.
             SRPosts = new StreamedContainer<Post>(LoadPosts(), LoadPostsBefore, LoadPostsAfter);
-            WindowManager.GoToLastWayPoint(announceResult: false);
+            WindowManager.GoToLastWayPoint(activateWayPoint: false);
             // Opens the first post of the new list straight away after the picker closes.
             NavigateDown();
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using TolkDotNet;
 using Reddit.Controllers;
 using System.Linq;
 using reddit_for_blind.Models;
@@ -121,7 +120,7 @@ namespace reddit_for_blind.Windows
 
             // followChild false keeps the post window as a sibling in the tab, so stepping to
             // another post replaces it instead of nesting it deeper.
-            this.WindowManager.SetActiveWindowInCurrentTab(window, followChild: false, reactivateIfMustForwardBack: true);
+            this.WindowManager.SetActiveWindowInCurrentTab(window, setCurrentWindowAsWayPoint: false, activateWindow: true);
 
             return true;
         }
@@ -134,7 +133,7 @@ namespace reddit_for_blind.Windows
             }
 
             var window = this.CreatePostWindow(p, this);
-            this.WindowManager.SetActiveWindowInCurrentTab(window, followChild: false, reactivateIfMustForwardBack: true);
+            this.WindowManager.SetActiveWindowInCurrentTab(window, setCurrentWindowAsWayPoint: false, activateWindow: true);
             // Records that the user has gone into the posts, so ApplySort reopens a post after a
             // sort change instead of reannouncing the subreddit.
             initialLoad = true;
@@ -201,7 +200,7 @@ namespace reddit_for_blind.Windows
                 return true;
             }
 
-            WindowManager.SetActiveWindowInCurrentTab(window, followChild: true, reactivateIfMustForwardBack: true);
+            WindowManager.SetActiveWindowInCurrentTab(window, setCurrentWindowAsWayPoint: true, activateWindow: true);
             // The results window starts before its first item, so this step makes the first result
             // speak.
             window.NavigateDown(); // go down to the first item which actually now shows something.
@@ -252,7 +251,7 @@ namespace reddit_for_blind.Windows
 
             var window = this.CreatePostWindow(p, this);
 
-            this.WindowManager.SetActiveWindowInCurrentTab(window, followChild: false, reactivateIfMustForwardBack: true);
+            this.WindowManager.SetActiveWindowInCurrentTab(window, setCurrentWindowAsWayPoint: false, activateWindow: true);
 
             return true;
         }
@@ -265,7 +264,7 @@ namespace reddit_for_blind.Windows
             }
 
             var window = this.CreatePostWindow(p, this);
-            this.WindowManager.SetActiveWindowInCurrentTab(window, followChild: false, reactivateIfMustForwardBack: true);
+            this.WindowManager.SetActiveWindowInCurrentTab(window, setCurrentWindowAsWayPoint: false, activateWindow: true);
             initialLoad = true;
             return true;
         }
@@ -345,7 +344,7 @@ namespace reddit_for_blind.Windows
             // The picker calls ApplySort with the chosen option; the current sort is passed so it
             // starts selected.
             var window = new PickOptionWindow<SubredditPostsSort>(GetSorts(), selectedSort, ApplySort).SetParentAndInterfaces(WindowManager.ActiveWindow);
-            WindowManager.SetActiveWindowInCurrentTab(window, followChild: true, reactivateIfMustForwardBack: true);
+            WindowManager.SetActiveWindowInCurrentTab(window, setCurrentWindowAsWayPoint: true, activateWindow: true);
 
             return true;
         }

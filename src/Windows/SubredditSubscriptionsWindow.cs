@@ -177,7 +177,7 @@ namespace reddit_for_blind.Windows
             // The child window takes its services from this window; updateWayPoint lets
             // NavigateLeft in the child return here.
             var srWindow = new SubredditPostsWindow(Subs.Current(), SettingsManager).SetParentAndInterfaces(this);
-            WindowManager.SetActiveWindowInCurrentTab(srWindow, updateWayPoint: true);
+            WindowManager.SetActiveWindowInCurrentTab(srWindow, setCurrentWindowAsWayPoint: true);
 
             return true;
         }

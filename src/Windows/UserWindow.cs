@@ -87,7 +87,7 @@ namespace reddit_for_blind.Windows
         private bool GoToOverview()
         {
             var menu = new OverviewWindow(Reddit, User, SettingsManager).SetParentAndInterfaces(this) as OverviewWindow;
-            WindowManager.SetActiveWindowInCurrentTab(menu, updateWayPoint: true);
+            WindowManager.SetActiveWindowInCurrentTab(menu, setCurrentWindowAsWayPoint: true);
             // Moves the new window onto its first item so something is spoken right after it
             // opens.
             menu.NavigateDown();
@@ -98,7 +98,7 @@ namespace reddit_for_blind.Windows
         {
             // The flag is true when the history being viewed is the signed-in user's own.
             var window = new PostHistoryWindow(User, User.Name == Reddit.Account.Me.Name, SettingsManager).SetParentAndInterfaces(this) as PostHistoryWindow;
-            WindowManager.SetActiveWindowInCurrentTab(window, updateWayPoint: true);
+            WindowManager.SetActiveWindowInCurrentTab(window, setCurrentWindowAsWayPoint: true);
             window.NavigateDown();
             return true;
         }
@@ -106,7 +106,7 @@ namespace reddit_for_blind.Windows
         private bool GoToCommentHistory()
         {
             var window = new CommentHistoryWindow(User, SettingsManager).SetParentAndInterfaces(this) as CommentHistoryWindow;
-            WindowManager.SetActiveWindowInCurrentTab(window, updateWayPoint: true);
+            WindowManager.SetActiveWindowInCurrentTab(window, setCurrentWindowAsWayPoint: true);
             window.NavigateDown();
             return true;
         }

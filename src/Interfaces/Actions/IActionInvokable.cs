@@ -1,11 +1,9 @@
 namespace reddit_for_blind.Interfaces.Actions
 {
+    /// <summary>
+    /// The base interface shared by all action interfaces.
+    /// </summary>
     public interface IActionInvokable
     {
-        /// <summary>
-        /// The base interface shared by all action interfaces. Its return value reports whether the
-        /// dynamic invocation succeeded.
-        /// </summary>
-        bool DynamicallyInvoked();
     }
 }

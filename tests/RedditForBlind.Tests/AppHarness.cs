@@ -1,0 +1,218 @@
+using Microsoft.ApplicationInsights;
+using Microsoft.ApplicationInsights.Channel;
+using Microsoft.ApplicationInsights.Extensibility;
+using reddit_for_blind.Enums;
+using reddit_for_blind.Interfaces;
+using reddit_for_blind.Managers;
+using reddit_for_blind.Models;
+using reddit_for_blind.Telemetry;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace reddit_for_blind.Tests
+{
+    /// <summary>
+    /// A step the scripted input hands out: an action, a key, typed text, a cancelled prompt, a
+    /// Tab completion, or a wait for something the program says.
+    /// </summary>
+    public class Step
+    {
+        public ActionType? Action;
+        public ShortcutKey Key;
+        public string Text;
+        public bool Cancel;
+        public string Complete;
+        public string WaitFor;
+
+        public static implicit operator Step(ActionType action) => new Step { Action = action };
+        public static implicit operator Step(string text) => new Step { Text = text };
+    }
+
+    /// <summary>
+    /// The test's IInput: feeds the scripted steps in order and exits the program once they run
+    /// out.
+    /// </summary>
+    public class ScriptedInput : IInput
+    {
+        public Queue<Step> Steps = new Queue<Step>();
+        public App Harness;
+
+        private Step Next()
+        {
+            while (Steps.Count > 0 && Steps.Peek().WaitFor != null)
+                Harness.WaitFor(Steps.Dequeue().WaitFor);
+            return Steps.Count > 0 ? Steps.Dequeue() : new Step { Action = ActionType.ExitApplication };
+        }
+
+        public List<ActionType> WaitForUserAction()
+        {
+            var step = Next();
+            if (step.Key != null)
+                return Harness.KeyMapManager.KeyMap.GetActionsForKey(step.Key);
+            Assert.True(step.Action.HasValue, "The program waited for an action, the script gave text: " + step.Text);
+            return new List<ActionType> { step.Action.Value };
+        }
+
+        public ShortcutKey WaitForShortcut()
+        {
+            var step = Next();
+            Assert.NotNull(step.Key);
+            return step.Key;
+        }
+
+        public bool CancellableGetString(out string text, IAutoComplete autoComplete = null)
+        {
+            var step = Next();
+            text = step.Complete != null ? autoComplete.AutoComplete(step.Complete) : step.Text;
+            Assert.True(step.Cancel || text != null, "The program asked for text, the script gave an action: " + step.Action);
+            return !step.Cancel;
+        }
+
+        public bool CancellableGetStringMultiline(out string text) => CancellableGetString(out text);
+
+        public bool CancellableGetStringMultilineEditMode(string textToEdit, out string outText) => CancellableGetString(out outText);
+
+        public void ReviewText()
+        {
+        }
+    }
+
+    /// <summary>
+    /// Runs the program as MainWindow.InitApp wires it, in a fresh working folder, against a
+    /// Reddit stand-in world written by the test, and records all it says.
+    /// </summary>
+    public class App : IDisposable
+    {
+        public static readonly string StartFolder = Directory.GetCurrentDirectory();
+        public string Folder = Path.Combine(Path.GetTempPath(), "rfb-test-" + Guid.NewGuid().ToString("N"));
+        public string WorldPath => Path.Combine(Folder, "world.json");
+        public ScriptedInput Input = new ScriptedInput();
+        public List<string> Spoken = new List<string>();
+        public FilesManager FilesManager;
+        public KeyMapManager KeyMapManager;
+        public RedditForBlind Program;
+
+        /// <summary>
+        /// The world is the stand-in's JSON file; the token, when given, is stored as a signed-in
+        /// user's would be.
+        /// </summary>
+        public App(string world = "{}", string token = null)
+        {
+            Directory.CreateDirectory(Folder);
+            Directory.SetCurrentDirectory(Folder);
+            // The folders App.OnStartup creates before the main window starts.
+            Directory.CreateDirectory(RedditAppConstants.UserConfigBasePath);
+            Directory.CreateDirectory(RedditAppConstants.SoundsBasePath);
+            Directory.CreateDirectory(RedditAppConstants.TemplatesBasePath);
+            File.WriteAllText(WorldPath, world);
+            Environment.SetEnvironmentVariable("REDDIT_STANDIN_DATA", WorldPath);
+            if (token != null)
+                File.WriteAllText(FilesManager.GetPath(PersistedID.RefreshToken), token);
+            Input.Harness = this;
+        }
+
+        public static ITelemetry Telemetry()
+        {
+            var configuration = new TelemetryConfiguration(RedditAppConstants.AppInsightsInstrumentationKey, new InMemoryChannel())
+            {
+                TelemetryInitializers = { new AppInsightsScrubber() }
+            };
+            configuration.TelemetryProcessorChainBuilder.Use(p => new AppInsightsScrubber(p)).Build();
+            return new AppInsightsTelemetry(new TelemetryClient(configuration));
+        }
+
+        /// <summary>
+        /// The same wiring as MainWindow.InitApp, with the scripted input in place of the window.
+        /// </summary>
+        public RedditForBlind Build()
+        {
+            FilesManager = new FilesManager();
+            FilesManager.LoadAllFiles();
+            var tolkOutput = new TolkOutput(Record);
+            KeyMapManager = new KeyMapManager(FilesManager);
+            var settingsManager = new SettingsManager(FilesManager);
+            Program = new RedditForBlind
+            {
+                WindowManager = new WindowManager(),
+                PersistenceManager = FilesManager,
+                SoundPlayer = new WindowsSoundPlayer(),
+                Output = tolkOutput,
+                Input = Input,
+                ActionManager = new ActionManager() { Input = Input },
+                Telemetry = Telemetry(),
+                TemplateManager = new TemplateManager(FilesManager),
+                SettingsManager = settingsManager,
+                KeyMapManager = KeyMapManager
+            };
+            return Program;
+        }
+
+        private void Record(string text, bool append)
+        {
+            lock (Spoken)
+            {
+                Spoken.Add(text);
+                Monitor.PulseAll(Spoken);
+            }
+        }
+
+        /// <summary>
+        /// Runs the script to its end (the program then exits) and returns the exit code.
+        /// </summary>
+        public int Run(params Step[] steps)
+        {
+            foreach (var s in steps)
+                Input.Steps.Enqueue(s);
+            if (Program == null)
+                Build();
+            return Program.RunSafe();
+        }
+
+        /// <summary>
+        /// Blocks until the program has said something containing the text (monitors speak from
+        /// their own threads).
+        /// </summary>
+        public void WaitFor(string text)
+        {
+            lock (Spoken)
+            {
+                var until = DateTime.Now.AddSeconds(20);
+                while (!Spoken.Any(s => s.Contains(text)))
+                {
+                    Assert.True(DateTime.Now < until, "Never said: " + text + "\n" + Transcript);
+                    Monitor.Wait(Spoken, 200);
+                }
+            }
+        }
+
+        public string Transcript
+        {
+            get { lock (Spoken) return string.Join("\n", Spoken); }
+        }
+
+        public string Last
+        {
+            get { lock (Spoken) return Spoken.LastOrDefault(s => s != ""); }
+        }
+
+        public bool Said(string text) => Transcript.Contains(text);
+
+        public static Step Type(string text) => new Step { Text = text };
+        public static Step Cancelled() => new Step { Cancel = true };
+        public static Step Complete(string prefix) => new Step { Complete = prefix };
+        public static Step Until(string text) => new Step { WaitFor = text };
+        public static Step Press(System.Windows.Input.Key key, bool ctrl = false, bool alt = false, bool shift = false) =>
+            new Step { Key = new ShortcutKey(key, ctrl, alt, shift) };
+
+        public void Dispose()
+        {
+            Directory.SetCurrentDirectory(StartFolder);
+        }
+    }
+}
