@@ -46,7 +46,9 @@ namespace AutoUpdaterDotNET
         /// Raised by the real updater when the application must exit to install a download. The
         /// stand-in downloads nothing, so it never raises it.
         /// </summary>
+#pragma warning disable CS0067 // Never raised: the stand-in downloads nothing.
         public static event ApplicationExitEventHandler ApplicationExitEvent;
+#pragma warning restore CS0067
 
         /// <summary>
         /// Raised on a background thread once the update XML has been read, or has failed to be
@@ -108,7 +110,7 @@ namespace AutoUpdaterDotNET
             var currentVersion = new Version(versionText.Trim());
             return new UpdateInfoEventArgs
             {
-                CurrentVersion = currentVersion.ToString(),
+                CurrentVersion = versionText.Trim(),
                 DownloadURL = url.Trim(),
                 IsUpdateAvailable = InstalledVersion == null || currentVersion > InstalledVersion,
             };
