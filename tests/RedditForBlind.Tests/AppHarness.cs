@@ -3,6 +3,7 @@ using Microsoft.ApplicationInsights.Channel;
 using Microsoft.ApplicationInsights.Extensibility;
 using reddit_for_blind.Enums;
 using reddit_for_blind.Interfaces;
+using ITelemetry = reddit_for_blind.Interfaces.ITelemetry;
 using reddit_for_blind.Managers;
 using reddit_for_blind.Models;
 using reddit_for_blind.Telemetry;
@@ -202,6 +203,34 @@ namespace reddit_for_blind.Tests
         }
 
         public bool Said(string text) => Transcript.Contains(text);
+
+        /// <summary>
+        /// Puts a recording xdg-open and cmd first on PATH; what the program hands the desktop
+        /// shell is then read back with Opened.
+        /// </summary>
+        public void RecordShell()
+        {
+            var bin = Path.Combine(Folder, "bin");
+            Directory.CreateDirectory(bin);
+            foreach (var name in new[] { "xdg-open", "cmd" })
+            {
+                var script = Path.Combine(bin, name);
+                File.WriteAllText(script, "#!/bin/sh\necho \"$*\" >> '" + Path.Combine(Folder, "opened.txt") + "'\n");
+                System.Diagnostics.Process.Start("chmod", "+x " + script).WaitForExit();
+            }
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
+        }
+
+        /// <summary>
+        /// Everything handed to the shell so far, waiting briefly for the shell to have run.
+        /// </summary>
+        public string Opened(string expected)
+        {
+            var file = Path.Combine(Folder, "opened.txt");
+            for (var i = 0; i < 100 && !(File.Exists(file) && File.ReadAllText(file).Contains(expected)); i++)
+                Thread.Sleep(100);
+            return File.Exists(file) ? File.ReadAllText(file) : "";
+        }
 
         public static Step Type(string text) => new Step { Text = text };
         public static Step Cancelled() => new Step { Cancel = true };
