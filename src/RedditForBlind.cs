@@ -104,7 +104,7 @@ namespace reddit_for_blind
                     actionExecuted = ActionManager.InvokeAction(this);
             }
 
-            MonitorManager.CloseAll();
+            MonitorManager?.CloseAll();
 
             return 0;
         }

@@ -135,7 +135,7 @@ namespace reddit_for_blind.Managers
 
 		/// <summary>
 		/// An ID outside all three ranges is ignored. The index is the offset from the kind's _1
-		/// ID, so Post_Text_3 replaces PostTemplators[2].
+		/// ID, so PostTemplate3 replaces PostTemplators[2].
 		/// </summary>
 		public void FileUpdated(PersistedID id, string newValue)
 		{

@@ -30,6 +30,7 @@ namespace reddit_for_blind.Tests
         public bool Cancel;
         public string Complete;
         public string WaitFor;
+        public Action<App> Do;
 
         public static implicit operator Step(ActionType action) => new Step { Action = action };
         public static implicit operator Step(string text) => new Step { Text = text };
@@ -46,8 +47,14 @@ namespace reddit_for_blind.Tests
 
         private Step Next()
         {
-            while (Steps.Count > 0 && Steps.Peek().WaitFor != null)
-                Harness.WaitFor(Steps.Dequeue().WaitFor);
+            while (Steps.Count > 0 && (Steps.Peek().WaitFor != null || Steps.Peek().Do != null))
+            {
+                var step = Steps.Dequeue();
+                if (step.Do != null)
+                    step.Do(Harness);
+                else
+                    Harness.WaitFor(step.WaitFor);
+            }
             return Steps.Count > 0 ? Steps.Dequeue() : new Step { Action = ActionType.ExitApplication };
         }
 
@@ -236,6 +243,7 @@ namespace reddit_for_blind.Tests
         public static Step Cancelled() => new Step { Cancel = true };
         public static Step Complete(string prefix) => new Step { Complete = prefix };
         public static Step Until(string text) => new Step { WaitFor = text };
+        public static Step Do(Action<App> action) => new Step { Do = action };
         public static Step Press(System.Windows.Input.Key key, bool ctrl = false, bool alt = false, bool shift = false) =>
             new Step { Key = new ShortcutKey(key, ctrl, alt, shift) };
 

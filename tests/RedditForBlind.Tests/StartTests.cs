@@ -1,22 +1,91 @@
 using reddit_for_blind.Enums;
+using reddit_for_blind.Managers;
+using reddit_for_blind.Windows;
+using System;
 using System.IO;
+using System.Reflection;
 using Xunit;
 using static reddit_for_blind.Tests.App;
 
 namespace reddit_for_blind.Tests
 {
+    /// <summary>
+    /// Jobs 1 to 3: start with or without a stored token, and the home menu.
+    /// </summary>
     public class StartTests
     {
-        public const string World = @"{ ""users"": [ { ""name"": ""alice"", ""refreshToken"": ""tok-alice"" } ] }";
+        public const string World = @"{ ""users"": [ { ""name"": ""alice"", ""refreshToken"": ""tok-alice"", ""friends"": [""bob""], ""subscriptions"": [""csharp""] },
+            { ""name"": ""bob"", ""refreshToken"": ""tok-bob"" } ],
+          ""subreddits"": [ { ""name"": ""csharp"" } ],
+          ""posts"": [ { ""id"": ""p1"", ""subreddit"": ""csharp"", ""author"": ""alice"", ""title"": ""Span explained"", ""selfText"": ""Fast."", ""created"": ""2026-12-01T10:00:00Z"" } ],
+          ""comments"": [ { ""id"": ""c1"", ""post"": ""p1"", ""author"": ""alice"", ""body"": ""My own note"", ""created"": ""2026-12-02T10:00:00Z"" } ],
+          ""messages"": [ { ""id"": ""m1"", ""author"": ""bob"", ""to"": ""alice"", ""subject"": ""Lunch?"", ""body"": ""At noon"", ""created"": ""2026-12-02T09:00:00Z"" } ] }";
 
         [Fact]
-        public void StartWithStoredTokenGreetsTheUser()
+        public void StartWithStoredTokenWritesUserFilesAndGreetsTheUser()
         {
             using (var app = new App(World, "tok-alice"))
             {
                 Assert.Equal(0, app.Run());
-                Assert.Contains("Hello, alice", app.Transcript);
-                Assert.True(File.Exists(Path.Combine(RedditAppConstants.UserConfigBasePath, "KeyMap.txt")));
+                Assert.Equal("Hello, alice", app.Spoken[0]);
+                Assert.True(File.Exists(FilesManager.GetPath(PersistedID.KeyMap)));
+                Assert.True(File.Exists(FilesManager.GetPath(PersistedID.UserSettings)));
+                foreach (PersistedID id in Enum.GetValues(typeof(PersistedID)))
+                    Assert.True(id == PersistedID.RefreshToken || File.Exists(FilesManager.GetPath(id)), id.ToString());
+            }
+        }
+
+        [Fact]
+        public void TokenTheServerRefusesEndsTheRun()
+        {
+            using (var app = new App(World, "tok-revoked"))
+            {
+                Assert.Equal(0, app.Run(ActionType.Version));
+                Assert.StartsWith("Failed to fetch account data.", app.Last);
+                Assert.DoesNotContain("Version", app.Transcript);
+            }
+        }
+
+        [Fact]
+        public void SignInStoresTheTokenAndOpensTheHomeMenu()
+        {
+            using (var app = new App(World))
+            {
+                Assert.Equal(0, app.Run(Do(a =>
+                {
+                    var window = (AuthenticateWindow)a.Program.WindowManager.ActiveWindow;
+                    // What the sign-in window hands on once the browser sign-in gives a token.
+                    var callback = (Action<string>)typeof(AuthenticateWindow).GetField("RefreshTokenCallback", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+                    callback("tok-alice");
+                }), ActionType.NewTab));
+                Assert.StartsWith("Welcome to Reddit for blind!", app.Spoken[0]);
+                Assert.Equal("tok-alice", File.ReadAllText(FilesManager.GetPath(PersistedID.RefreshToken)));
+                Assert.Equal("Hello, alice", app.Last);
+            }
+        }
+
+        [Fact]
+        public void HomeMenuMovesAndOpensEachEntry()
+        {
+            using (var app = new App(World, "tok-alice"))
+            {
+                app.Run(ActionType.NavigateUp, ActionType.NavigateDown, ActionType.GoToBottomOfList, ActionType.NavigateDown,
+                    ActionType.GoToTopOfList, ActionType.NavigateDown, ActionType.NavigateUp);
+                Assert.Equal(new[] { "Hello, alice", "Front page", "Settings", "Hello, alice", "Front page", "Hello, alice" }, app.Spoken.ToArray());
+            }
+
+            var opened = new[] { "Span explained", "Subject: Lunch?", "csharp", "bob", "The feed is empty.", "My own note", "Span explained", "My own note", "Keyboard Shortcuts" };
+            for (var entry = 1; entry <= opened.Length; entry++)
+            {
+                using (var app = new App(World, "tok-alice"))
+                {
+                    var steps = new System.Collections.Generic.List<Step>();
+                    for (var i = 0; i < entry; i++)
+                        steps.Add(ActionType.NavigateDown);
+                    steps.Add(entry % 2 == 0 ? ActionType.NavigateRight : ActionType.Confirm);
+                    app.Run(steps.ToArray());
+                    Assert.Contains(opened[entry - 1], app.Spoken[entry + 1]);
+                }
             }
         }
     }
