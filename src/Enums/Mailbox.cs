@@ -9,6 +9,8 @@ namespace reddit_for_blind.Enums
     {
         [EnumMember(Value = "inbox")]
         Inbox,
+        [EnumMember(Value = "unread")]
+        Unread,
         [EnumMember(Value = "sent")]
         Sent
     }

@@ -135,12 +135,14 @@ namespace reddit_for_blind.Windows
         #region LoadMessages
         public List<Reddit.Things.Message> LoadMessages()
         {
-            // Only Inbox and Sent are supported. Any other Mailbox value throws, and the loaders
-            // for each direction follow the same rule.
+            // Only Inbox, Unread and Sent are supported. Any other Mailbox value throws, and the
+            // loaders for each direction follow the same rule.
             switch (selectedMailbox.Value)
             {
                 case Mailbox.Inbox:
                     return Reddit.Account.Messages.GetMessagesInbox(true);
+                case Mailbox.Unread:
+                    return Reddit.Account.Messages.GetMessagesUnread(true);
                 case Mailbox.Sent:
                     return Reddit.Account.Messages.GetMessagesSent(true);
                 default:
@@ -154,6 +156,8 @@ namespace reddit_for_blind.Windows
             {
                 case Mailbox.Inbox:
                     return LoadInboxBefore(message);
+                case Mailbox.Unread:
+                    return LoadUnreadBefore(message);
                 case Mailbox.Sent:
                     return LoadSentBefore(message);
                 default:
@@ -167,6 +171,8 @@ namespace reddit_for_blind.Windows
             {
                 case Mailbox.Inbox:
                     return LoadInboxAfter(message);
+                case Mailbox.Unread:
+                    return LoadUnreadAfter(message);
                 case Mailbox.Sent:
                     return LoadSentAfter(message);
                 default:
@@ -187,8 +193,7 @@ namespace reddit_for_blind.Windows
         }
         
         /// <summary>
-        /// The unread loaders use a page size of 25, not 100, and none of the mailbox switches in
-        /// this class refer to them.
+        /// The unread loaders use a page size of 25, not 100.
         /// </summary>
         public List<Reddit.Things.Message> LoadUnreadBefore(Reddit.Things.Message message)
         {
@@ -487,7 +492,7 @@ namespace reddit_for_blind.Windows
                 ApplyMailbox)
                 .SetParentAndInterfaces(WindowManager.ActiveWindow);
 
-            WindowManager.SetActiveWindowInCurrentTab(messagesWindow);
+            WindowManager.SetActiveWindowInCurrentTab(messagesWindow, true);
 
             return true;
         }
@@ -497,6 +502,7 @@ namespace reddit_for_blind.Windows
             return new List<Option<Mailbox>>()
             {
                 new Option<Mailbox>("Inbox", Mailbox.Inbox),
+                new Option<Mailbox>("Unread", Mailbox.Unread),
                 new Option<Mailbox>("Sent", Mailbox.Sent),
             };
         }
@@ -534,7 +540,7 @@ namespace reddit_for_blind.Windows
             }
 
             Output.ClearAndWrite("Send a private message to who?");
-            if (!Input.CancellableGetString(out string to))
+            if (!Input.CancellableGetString(out string to, new UserAndSRAutoComplete(Reddit)))
             {
                 Activate();
                 return false;
@@ -578,7 +584,7 @@ namespace reddit_for_blind.Windows
 
             string userName;
             // In Inbox the other party is the author; in Sent it is the recipient, held in Dest.
-            if (selectedMailbox.Value == Mailbox.Inbox)
+            if (selectedMailbox.Value != Mailbox.Sent)
             {
                 userName = Inbox.Current().Author;
             }
@@ -626,7 +632,7 @@ namespace reddit_for_blind.Windows
             try
             {
                 string userName;
-                if (selectedMailbox.Value == Mailbox.Inbox)
+                if (selectedMailbox.Value != Mailbox.Sent)
                 {
                     userName = Inbox.Current().Author;
                 }
