@@ -156,7 +156,7 @@ namespace reddit_for_blind.Windows
         public bool ChangeSort()
         {
             var window = new PickOptionsWindow(GetSliders(), ApplySort).SetParentAndInterfaces(WindowManager.ActiveWindow);
-            WindowManager.SetActiveWindowInCurrentTab(window);
+            WindowManager.SetActiveWindowInCurrentTab(window, true);
             return true;
         }
 

@@ -88,7 +88,7 @@ namespace reddit_for_blind.Windows
             // through the list from inside the post.
             if (c.Post != null)
             {
-                return CreatePostWindow(new Post(Reddit.Models, c.Post), parent);
+                return CreatePostWindow(new Post(Reddit.Models, c.Post).About(), parent);
             }
             return CreateCommentWindow(new Comment(Reddit.Models, c.Comment), parent);
         }
