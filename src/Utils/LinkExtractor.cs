@@ -27,7 +27,7 @@ namespace reddit_for_blind.Utils
 
             List<(string, string)> links = new List<(string, string)>();
             // Only anchors that carry an href are selected; InnerText becomes the description,
-            // with any tags inside stripped.
+            // with any tags inside stripped. Both are read with their HTML entities decoded.
             HtmlNodeCollection documentNodes = document.DocumentNode.SelectNodes("//a[@href]");
             if (documentNodes == null)
                 return null;
@@ -35,7 +35,7 @@ namespace reddit_for_blind.Utils
             foreach (var aTags in documentNodes)
             {
                 HtmlAttribute urlAtribute = aTags.Attributes["href"];
-                links.Add((urlAtribute.Value, aTags.InnerText));
+                links.Add((urlAtribute.DeEntitizeValue, HtmlEntity.DeEntitize(aTags.InnerText)));
             }
             return links;
         }

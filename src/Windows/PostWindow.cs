@@ -547,7 +547,7 @@ namespace reddit_for_blind.Windows
             if (Comments == null) return false;
             Window window = new PickOptionWindow<PostCommentsSort>(
                 GetSorts(), selectedSort, ApplySort).SetParentAndInterfaces(WindowManager.ActiveWindow);
-            WindowManager.SetActiveWindowInCurrentTab(window);
+            WindowManager.SetActiveWindowInCurrentTab(window, true);
             return true;
         }
 

@@ -178,7 +178,7 @@ namespace reddit_for_blind.Windows
         {
             var w = new PickOptionWindow<SubredditPostsSort>(GetSorts(), selectedSort, ApplySort)
                 .SetParentAndInterfaces(WindowManager.ActiveWindow);
-            WindowManager.SetActiveWindowInCurrentTab(w);
+            WindowManager.SetActiveWindowInCurrentTab(w, true);
             return true;
         }
 

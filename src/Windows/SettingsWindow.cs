@@ -238,6 +238,8 @@ namespace reddit_for_blind.Windows
             var settingToUpdate = typeof(UserSettings).GetProperties().Single(p => p.CustomAttributes.Single(a => a.AttributeType.Name.Contains("DisplayName")).ConstructorArguments.Single().Value.ToString() == slider.SliderDisplayName);
             settingToUpdate.SetValue(SettingsManager.UserSettings, slider.SelectedOption.Value);
             SettingsManager.Save();
+            // Store ignores the program's own writes, so the monitors are told of the change here.
+            MonitorManager.FileUpdated(PersistedID.UserSettings, SettingsManager.UserSettings);
         }
 
         public IEnumerable<MenuItem> GetContextualActions()

@@ -388,7 +388,7 @@ namespace reddit_for_blind.Windows
 
         public bool SendPrivateMessageToThisUser()
         {
-            if (SRPosts != null && SRPosts.HasItems())
+            if (SRPosts != null && SRPosts.Current() != null)
                 return false;
 
             // The recipient is "R/" plus the subreddit name, which addresses its moderators.
@@ -471,9 +471,9 @@ namespace reddit_for_blind.Windows
                 Tag = ActionType.ChangeSort.ToString()
             };
 
-            // Messaging the moderators is only offered when there are no loaded posts, matching
-            // the check in SendPrivateMessageToThisUser.
-            if (SRPosts == null || !SRPosts.HasItems())
+            // Messaging the moderators is only offered while no post is selected, matching the
+            // check in SendPrivateMessageToThisUser.
+            if (SRPosts == null || SRPosts.Current() == null)
             {
                 yield return new MenuItem($"Send private message to this Subreddit moderators")
                 {
