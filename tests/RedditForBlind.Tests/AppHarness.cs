@@ -212,18 +212,43 @@ namespace reddit_for_blind.Tests
         public bool Said(string text) => Transcript.Contains(text);
 
         /// <summary>
-        /// Puts a recording xdg-open and cmd first on PATH; what the program hands the desktop
-        /// shell is then read back with Opened.
+        /// The first non-empty line of each thing said, in order.
         /// </summary>
-        public void RecordShell()
+        public string[] Heads
+        {
+            get { lock (Spoken) return Spoken.Where(s => s.Trim() != "").Select(s => s.Split('\n').Select(l => l.Trim()).First(l => l != "")).ToArray(); }
+        }
+
+        /// <summary>
+        /// Each text was said, in this order (a text may be part of a longer reading).
+        /// </summary>
+        public void SaidInOrder(params string[] texts)
+        {
+            var transcript = Transcript.Replace("\r\n", "\n");
+            var at = 0;
+            foreach (var text in texts)
+            {
+                var i = transcript.IndexOf(text, at, StringComparison.Ordinal);
+                Assert.True(i >= 0, "Not said (in order): " + text + "\n---\n" + transcript.Substring(at));
+                at = i + text.Length;
+            }
+        }
+
+        /// <summary>
+        /// Puts a recording xdg-open and cmd first on PATH; what the program hands the desktop
+        /// shell is then read back with Opened. Mono here never hands a URL to xdg-open: it only
+        /// runs a program found at the URL's own path under a PATH folder, so each URL the test
+        /// expects gets a recorder there too (a URL ending in "/" cannot be caught this way).
+        /// </summary>
+        public void RecordShell(params string[] urls)
         {
             var bin = Path.Combine(Folder, "bin");
-            Directory.CreateDirectory(bin);
-            foreach (var name in new[] { "xdg-open", "cmd" })
+            foreach (var name in new[] { "xdg-open", "cmd" }.Concat(urls))
             {
                 var script = Path.Combine(bin, name);
-                File.WriteAllText(script, "#!/bin/sh\necho \"$*\" >> '" + Path.Combine(Folder, "opened.txt") + "'\n");
-                System.Diagnostics.Process.Start("chmod", "+x " + script).WaitForExit();
+                Directory.CreateDirectory(Path.GetDirectoryName(script));
+                File.WriteAllText(script, "#!/bin/sh\necho \"" + (name == "cmd" || name == "xdg-open" ? "$*" : name) + "\" >> '" + Path.Combine(Folder, "opened.txt") + "'\n");
+                System.Diagnostics.Process.Start("chmod", "+x '" + script + "'").WaitForExit();
             }
             Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
         }

@@ -1,5 +1,4 @@
 using reddit_for_blind.Enums;
-using System.Linq;
 using Xunit;
 using static reddit_for_blind.Tests.App;
 
@@ -22,11 +21,10 @@ namespace reddit_for_blind.Tests
                     ActionType.NewTab, ActionType.NextTabWithoutCycle, ActionType.NextTabWithCycle, ActionType.PreviousTabWithoutCycle,
                     ActionType.PreviousTabWithCycle, ActionType.GoToTab1, ActionType.CloseTab,
                     ActionType.OpenDocumentation, ActionType.CloseTab, ActionType.Version));
-                var spoken = app.Spoken.Where(s => s != "").Select(s => s.Split('\n')[0].Trim()).ToArray();
                 Assert.Equal(new[] { "Hello, alice", "Switch Subreddit (Ctrl+R)", "Exit application (Ctrl+Q)", "Repeat (F3)", "Version (F12)",
                     "Version 0.99.8", "Version 0.99.8",
                     "Front page", "Span explained", "Front page",
-                    "Hello, alice", "Front page", "Hello, alice", "Front page", "Hello, alice" }, spoken);
+                    "Hello, alice", "Front page", "Hello, alice", "Front page", "Hello, alice" }, app.Heads);
                 Assert.Contains("/c start " + RedditAppConstants.DocumentationUrl, app.Opened("documentation"));
             }
         }

@@ -40,41 +40,6 @@ namespace reddit_for_blind.Tests
     { ""id"": ""c4"", ""post"": ""p1"", ""author"": ""carol"", ""body"": ""Gone"", ""created"": ""2026-12-01T09:00:00Z"", ""deleted"": true },
     { ""id"": ""c5"", ""post"": ""p1"", ""parent"": ""c4"", ""author"": ""bob"", ""body"": ""Under it"", ""created"": ""2026-12-01T09:30:00Z"" } ] }";
 
-        /// <summary>The first non-empty line of each thing said, in order.</summary>
-        private static string[] Heads(App app) =>
-            app.Spoken.Where(s => s.Trim() != "").Select(s => s.Split('\n').Select(l => l.Trim()).First(l => l != "")).ToArray();
-
-        /// <summary>Each text was said, in this order.</summary>
-        private static void InOrder(App app, params string[] said)
-        {
-            var transcript = app.Transcript.Replace("\r\n", "\n");
-            var at = 0;
-            foreach (var s in said)
-            {
-                var i = transcript.IndexOf(s, at, StringComparison.Ordinal);
-                Assert.True(i >= 0, "Not said (in order): " + s + "\n---\n" + transcript);
-                at = i + s.Length;
-            }
-        }
-
-        /// <summary>
-        /// Mono here never hands a URL to xdg-open: it only runs a program found at the URL's own
-        /// path under a PATH folder. So each URL the test expects gets a recorder there, writing
-        /// where App.Opened reads; any other URL makes Process.Start throw (and the run exit 1).
-        /// URLs ending in "/" (permalinks, subreddit pages) cannot be caught this way.
-        /// </summary>
-        private static void Accept(App app, params string[] urls)
-        {
-            app.RecordShell();
-            foreach (var url in urls)
-            {
-                var file = Path.Combine(app.Folder, "bin", url);
-                Directory.CreateDirectory(Path.GetDirectoryName(file));
-                File.WriteAllText(file, "#!/bin/sh\necho '" + url + "' >> '" + Path.Combine(app.Folder, "opened.txt") + "'\n");
-                System.Diagnostics.Process.Start("chmod", "+x '" + file + "'").WaitForExit();
-            }
-        }
-
         private static JObject Saved(App app) => JObject.Parse(File.ReadAllText(app.WorldPath));
 
         [Fact]
@@ -85,7 +50,7 @@ namespace reddit_for_blind.Tests
                 Assert.Equal(0, app.Run(NavigateDown, Confirm, NavigateDown, NavigateUp,
                     ChangeSort, Confirm, ChangeSort, Cancel, ChangeSort, NavigateUp, Confirm, NavigateRight));
                 Assert.Equal(new[] { "Hello, alice", "Front page", "Newest link", "My draft", "Newest link",
-                    "New", "Newest link", "New", "Newest link", "New", "Top of all time", "Older post", "carol: Top comment" }, Heads(app));
+                    "New", "Newest link", "New", "Newest link", "New", "Top of all time", "Older post", "carol: Top comment" }, app.Heads);
             }
         }
 
@@ -94,11 +59,11 @@ namespace reddit_for_blind.Tests
         {
             using (var app = new App(World, "tok-alice"))
             {
-                Accept(app, "https://reddit.com/r/csharp/submit");
+                app.RecordShell("https://reddit.com/r/csharp/submit");
                 Assert.Equal(0, app.Run(SwitchSubreddit, Cancelled(), SwitchSubreddit, "nosuchsub", SwitchSubreddit, Complete("csh"),
                     Unsubscribe, Subscribe, NewPostOnline, SendPrivateMessageToThisUser, "Hi mods", "A question",
                     Search, "draft", Cancel, ChangeSort, NavigateUp, Confirm, NavigateDown));
-                InOrder(app, "Hello, alice", "Switch to R/", "Hello, alice", "Switch to R/",
+                app.SaidInOrder("Hello, alice", "Switch to R/", "Hello, alice", "Switch to R/",
                     "That Subreddit doesn't exist.", "Switch to R/", "Now on R/csharp", "1. Be kind: No insults.\nViolation reason: Unkind",
                     "Unsubscribed from R/csharp", "Subscribed to R/csharp", "Send a private message to R/csharp. Enter subject", "Enter Body",
                     "Now on R/csharp", "Search on R/csharp for", "My draft", "Now on R/csharp", "New", "Top of all time", "Now on R/csharp", "Older post");
@@ -114,14 +79,14 @@ namespace reddit_for_blind.Tests
         {
             using (var app = new App(World, "tok-alice"))
             {
-                Accept(app, "https://example.org/docs?a=1&b=2");
+                app.RecordShell("https://example.org/docs?a=1&b=2");
                 Assert.Equal(0, app.Run(SwitchSubreddit, "csharp", NavigateDown, NavigateDown, Edit, "Second text", Delete,
                     NavigateDown, Template2, Template3, Template5, MakeTemplate4Default, NavigateUp, NavigateDown, Template1,
                     UpVote, DownVote, ResetVote, SaveOrUnsavePost, SaveOrUnsavePost, CrossPost, "cooking", CrossPostUncredited, "cooking",
                     CycleLinks, CycleLinks, CycleLinksBackwards, OpenOnline, Cancel,
                     QuickReply, "Nice post", NavigateRight, ChangeSort, Cancel, ChangeSort, NavigateUp, Confirm, NavigateLeft,
                     SendPrivateMessageToThisUser, "Subj", "Body", GoToUserProfile));
-                InOrder(app, "My draft\nPosted by alice", "Second text", "Post deleted",
+                app.SaidInOrder("My draft\nPosted by alice", "Second text", "Post deleted",
                     "Older post\nPosted by bob in r/csharp", "Older post\nBy bob in r/csharp", "Older post\nSee [docs & more]",
                     "Older post\nPosted on December 1, 2026 by bob", "Post template 4 is now default.", "My draft", "Older post", "Older post\nPosted by bob",
                     "Upvoted", "Downvoted", "Vote resetted", "Post saved.", "Post removed from saved list.",
@@ -162,7 +127,7 @@ namespace reddit_for_blind.Tests
                     "alice: First reply", "alice: First reply, edited", "Comment deleted, it will still hang around until next refresh",
                     "carol: Top comment", "[deleted]: [deleted]", "Type reply", "Cannot reply to deleted comments",
                     "carol: Top comment", "Type reply", "carol: Top comment", "Older post", "carol: Top comment", "carol: Top comment",
-                    "Older post", "carol: Top comment", "Older post", "carol: Top comment" }, Heads(app));
+                    "Older post", "carol: Top comment", "Older post", "carol: Top comment" }, app.Heads);
                 var world = Saved(app);
                 Assert.Contains(world["comments"], c => (string)c["id"] == "c2" && (string)c["body"] == "First reply, edited" && (bool?)c["deleted"] == true);
                 Assert.Contains(world["comments"], c => (string)c["parent"] == "c1" && (string)c["body"] == "Thanks" && (string)c["author"] == "alice");

@@ -32,19 +32,6 @@ namespace reddit_for_blind.Tests
         private static string World => Regex.Replace(WorldTemplate, @"""-(\d+)h""",
             m => "\"" + DateTime.UtcNow.AddHours(-int.Parse(m.Groups[1].Value)).ToString("yyyy-MM-ddTHH:mm:ssZ") + "\"");
 
-        /// <summary>Each text is said, in this order (a text may be part of a longer reading).</summary>
-        private static void SaidInOrder(App app, params string[] texts)
-        {
-            var transcript = app.Transcript;
-            var at = 0;
-            foreach (var text in texts)
-            {
-                var i = transcript.IndexOf(text, at, StringComparison.Ordinal);
-                Assert.True(i >= 0, "Not said in order: " + text + "\n---\n" + transcript);
-                at = i + text.Length;
-            }
-        }
-
         [Fact]
         public void OverviewAndHistoriesOpenItemsAndMoveOnFromInside()
         {
@@ -54,7 +41,7 @@ namespace reddit_for_blind.Tests
                     NavigateDown, AvailableActions, Cancel,
                     ChangeSort, NavigateLeft, Confirm, NavigateDown, Cancel,
                     SwitchToUserProfile, "bob", GoToBottomOfList, NavigateUp, NavigateUp, Confirm, NavigateDown, NavigateDown));
-                SaidInOrder(app, "Overview", "Await all the things", "Records in C#",
+                app.SaidInOrder("Overview", "Await all the things", "Records in C#",
                     "Save post (Ctrl+S)", "Records in C#", // the actions menu of a post listed in the overview
                     "Sort: New", "Top", "Span explained", "Glad to be here", "Overview",
                     "U/bob's page", "Overview", "Async tips", "bob: Nice records", "Welcome all");
@@ -68,7 +55,7 @@ namespace reddit_for_blind.Tests
             {
                 Assert.Equal(0, app.Run(Search, "explained", NavigateDown, ChangeSort, NavigateUp, Confirm, NavigateDown,
                     Search, "zebra"));
-                SaidInOrder(app, "Search posts on Reddit for ", "Async tips", "Span explained", // newest first
+                app.SaidInOrder("Search posts on Reddit for ", "Async tips", "Span explained", // newest first
                     "New", "Top", "Span explained", "Async tips", "Search posts on Reddit for ", "No search results.");
             }
         }
@@ -87,7 +74,7 @@ namespace reddit_for_blind.Tests
                 steps.AddRange(new Step[] { ChangeSort, GoToBottomOfList, NavigateRight, NavigateRight });
                 Assert.Equal(0, app.Run(steps.ToArray()));
                 const string none = "No posts with this sort and filters.";
-                SaidInOrder(app, "Records in C#", "Filter: Submitted", "UpVoted", "Async tips", "DownVoted", none,
+                app.SaidInOrder("Records in C#", "Filter: Submitted", "UpVoted", "Async tips", "DownVoted", none,
                     "Hidden", none, "Gilded", none, "Saved", "Welcome all", "Overview", "Records in C#",
                     // someone else's history offers only Submitted, Gilded and Overview
                     "U/bob's page", "Async tips", "Filter: Submitted", "Gilded", "Welcome all",
@@ -104,7 +91,7 @@ namespace reddit_for_blind.Tests
                     ChangeSort, Cancel, ChangeSort, Confirm,
                     ChangeSort, NavigateLeft, Confirm, // top
                     ChangeSort, NavigateDown, NavigateRight, NavigateRight, NavigateRight, Confirm)); // top of the week
-                SaidInOrder(app, "Comment history", "Await all the things",
+                app.SaidInOrder("Comment history", "Await all the things",
                     "Sort: New", "Await all the things", "Sort: New", "Await all the things",
                     "Top", "Glad to be here", // top: 7 before 5
                     "Top sort timeframe: All", "Hour", "Day", "Week", "Await all the things");
@@ -119,7 +106,7 @@ namespace reddit_for_blind.Tests
             {
                 Assert.Equal(0, app.Run(GoToBottomOfList, NavigateUp, NavigateUp, Confirm,
                     ChangeSort, NavigateUp, NavigateLeft, GoToTopOfList, NavigateLeft, NavigateDown, NavigateDown, Confirm, NavigateDown));
-                SaidInOrder(app, "Records in C#", "Sort: New", "Filter: Submitted", "Overview", "Sort: New", "Top",
+                app.SaidInOrder("Records in C#", "Sort: New", "Filter: Submitted", "Overview", "Sort: New", "Top",
                     "Top sort timeframe: All", "Filter: Overview", "Span explained", "Records in C#");
             }
         }

@@ -78,19 +78,6 @@ namespace reddit_for_blind.Tests
             action();
         }, TaskCreationOptions.LongRunning); // its own thread: the monitors' timers need the pool
 
-        /// <summary>Each text is said, in this order.</summary>
-        static void InOrder(App app, params string[] texts)
-        {
-            var transcript = app.Transcript;
-            var at = 0;
-            foreach (var text in texts)
-            {
-                var found = transcript.IndexOf(text, at, StringComparison.Ordinal);
-                Assert.True(found >= 0, "Not said (in order): " + text + "\n" + transcript);
-                at = found + text.Length;
-            }
-        }
-
         static string UserFile(PersistedID id) => FilesManager.GetPath(id);
 
         /// <summary>
@@ -139,7 +126,7 @@ namespace reddit_for_blind.Tests
                     ActionType.ViewWhatIsMonitored, ActionType.NavigateDown, ActionType.Delete, ActionType.NavigateDown, ActionType.Confirm,
                     ActionType.ViewWhatIsMonitored, ActionType.NavigateDown));
                 await Task.WhenAll(others);
-                InOrder(app, "The feed is empty.", "Message from bob to alice", "Subject: Ping", "Hello, alice", "Messages", "No longer tracking your inbox",
+                app.SaidInOrder("The feed is empty.", "Message from bob to alice", "Subject: Ping", "Hello, alice", "Messages", "No longer tracking your inbox",
                     "Tracking New posts on R/csharp", "No longer tracking New posts on R/csharp", "Tracking New posts on R/csharp",
                     "Hello C#", "Tracking New comments of this post", "No longer tracking New comments of this post",
                     "bob: Welcome aboard", "alice: First!", "Tracking new comments for this comment",
@@ -171,7 +158,7 @@ namespace reddit_for_blind.Tests
                     ActionType.GoToBottomOfList, ActionType.Confirm,
                     Press(Key.F10), Press(Key.Escape), Press(Key.F12), Press(Key.F12, ctrl: true),
                     ActionType.SwitchSubreddit, "csharp", ActionType.NavigateDown }).ToArray()));
-                InOrder(app, "Settings", "Keyboard Shortcuts", "Monitor inbox on app start: No", "Monitor feed focus behavior: Stay where I was",
+                app.SaidInOrder("Settings", "Keyboard Shortcuts", "Monitor inbox on app start: No", "Monitor feed focus behavior: Stay where I was",
                     "Monitor refresh rate, faster means less bandwidth for your regular use: slow (10% of API bandwidth)", "very fast (75% of API bandwidth)",
                     "Default post template: 1", "2", "Default subreddit posts sort: New", "Hot", "Default overview top timeframe", "Keyboard Shortcuts",
                     "Remember to save changes", "Save changes", "F8", "Press new shortcut", "F10", "F12", "Version. Speak the version of the app",
@@ -209,7 +196,7 @@ namespace reddit_for_blind.Tests
                 Assert.Equal(0, app.Run(Until("Reloaded PostTemplate2"), Until("Reloaded UserSettings"), Until("Reloaded KeyMap"),
                     Press(Key.F5), ActionType.SwitchSubreddit, "csharp", ActionType.NavigateDown));
                 await edits;
-                InOrder(app, "Version 0.99.8", "Now on R/csharp", "Custom: Hello C#");
+                app.SaidInOrder("Version 0.99.8", "Now on R/csharp", "Custom: Hello C#");
                 Assert.Equal(1_333, app.Program.MonitorManager.MonitorRefreshRateInMilliSeconds);
             }
         }

@@ -31,19 +31,6 @@ namespace reddit_for_blind.Tests
 
         private static string[] Sent() => As().Account.Messages.GetMessagesSent(false).Select(m => m.Dest + ": " + m.Subject).ToArray();
 
-        /// <summary>Each part is said, in this order.</summary>
-        private static void SaidInOrder(App app, params string[] parts)
-        {
-            var transcript = app.Transcript;
-            var at = 0;
-            foreach (var part in parts)
-            {
-                var next = transcript.IndexOf(part, at, StringComparison.Ordinal);
-                Assert.True(next >= 0, "Not said (in order): " + part + "\n--- after:\n" + transcript.Substring(at));
-                at = next + part.Length;
-            }
-        }
-
         [Fact]
         public void MessagesReadReplyComposeChangeMailboxAndGoToItem()
         {
@@ -55,7 +42,7 @@ namespace reddit_for_blind.Tests
                     ChangeMailbox, NavigateDown, NavigateDown, Confirm, NavigateDown, ChangeMailbox, NavigateUp, NavigateUp, Confirm,
                     Do(a => As("tok-bob").Account.Messages.Compose("alice", "Dinner?", "Tonight")), ChangeMailbox, NavigateDown, Confirm,
                     ChangeMailbox, NavigateUp, Confirm, NavigateDown, NavigateDown, GoToItem, Cancel, Confirm, NavigateDown, NavigateDown, GoToItemRoot);
-                SaidInOrder(app, "Messages", "Unread. Message from bob to alice", "Subject: Lunch?", "bob: Lunch?", "Type reply",
+                app.SaidInOrder("Messages", "Unread. Message from bob to alice", "Subject: Lunch?", "bob: Lunch?", "Type reply",
                     "Send a private message to who?", "An error occured while trying to send the message.",
                     "Send a private message to who?", "Enter Body",
                     "Inbox", "Unread", "Sent", "Message from alice to carol", "Subject: Hello", "Message from alice to bob", "Subject: re: Lunch?",
@@ -76,7 +63,7 @@ namespace reddit_for_blind.Tests
                 app.Run(NavigateDown, NavigateDown, NavigateDown, Confirm, NavigateDown,
                     Unsubscribe, Do(a => Assert.Equal(new[] { "accessibility" }, subs())),
                     Subscribe, SendPrivateMessageToThisUser, "Question", "Body", Confirm, Cancel, NavigateUp);
-                SaidInOrder(app, "My subscriptions", "accessibility", "csharp", "Unsubscribed from R/csharp.", "Subscribed to R/csharp.",
+                app.SaidInOrder("My subscriptions", "accessibility", "csharp", "Unsubscribed from R/csharp.", "Subscribed to R/csharp.",
                     "Send a private message to R/csharp. Enter subject", "Enter Body", "csharp", "Now on R/csharp", "csharp", "accessibility");
                 Assert.Equal(new[] { "accessibility", "csharp" }, subs());
                 Assert.Equal("r/csharp: Question", Sent()[0]);
@@ -90,7 +77,7 @@ namespace reddit_for_blind.Tests
             {
                 app.Run(NavigateDown, NavigateDown, NavigateDown, NavigateDown, Confirm, SendPrivateMessageToThisUser, "Hey", "Body",
                     NavigateDown, Delete, Confirm);
-                SaidInOrder(app, "My friends", "bob", "Send a private message to U/bob. Enter subject", "Enter Body", "bob", "carol", "bob", "U/bob's page");
+                app.SaidInOrder("My friends", "bob", "Send a private message to U/bob. Enter subject", "Enter Body", "bob", "carol", "bob", "U/bob's page");
                 Assert.Equal(new[] { "bob" }, As().Account.Friends().Select(f => f.Name));
                 Assert.Equal("bob: Hey", Sent()[0]);
             }
@@ -105,7 +92,7 @@ namespace reddit_for_blind.Tests
                     Do(a => Assert.Equal(new[] { "carol" }, As().Account.Friends().Select(f => f.Name))),
                     NavigateDown, Confirm, Cancel, NavigateDown, Confirm, Cancel, NavigateDown, NavigateRight, Cancel,
                     SendPrivateMessageToThisUser, "Yo", "Body", GoToTopOfList, NavigateDown, Confirm);
-                SaidInOrder(app, "Switch to U/", "That user does not exist.", "Switch to U/", "U/bob's page", "Remove from friends", "Add to friends",
+                app.SaidInOrder("Switch to U/", "That user does not exist.", "Switch to U/", "U/bob's page", "Remove from friends", "Add to friends",
                     "Overview", "bob: Welcome, alice", "Overview", "Post history", "Welcome post", "Post history",
                     "Comment history", "bob: Welcome, alice", "Comment history", "Send a private message to U/bob", "U/bob's page", "Add to friends", "Remove from friends");
                 Assert.Equal(new[] { "bob", "carol" }, As().Account.Friends().Select(f => f.Name).OrderBy(n => n));
@@ -127,7 +114,7 @@ namespace reddit_for_blind.Tests
                 app.Run(NavigateDown, NavigateDown, Confirm, GoToBottomOfList, NavigateDown, GoToBottomOfList, NavigateDown,
                     Do(a => As("tok-bob").Account.Messages.Compose("alice", "Fresh", "New mail")),
                     GoToTopOfList, NavigateUp, NavigateUp);
-                SaidInOrder(app, "Subject: S01", "Subject: S25", "Subject: S26", "Subject: S30", "Subject: S01", "Subject: Fresh");
+                app.SaidInOrder("Subject: S01", "Subject: S25", "Subject: S26", "Subject: S30", "Subject: S01", "Subject: Fresh");
                 Assert.Equal(1, app.Spoken.Count(s => s.Contains("Subject: S30")));
                 Assert.Equal(1, app.Spoken.Count(s => s.Contains("Subject: Fresh")));
             }
