@@ -127,7 +127,7 @@ namespace reddit_for_blind.Utils
                     throw new ParsingException("The first non space character between curly braces should be either a field, a condition or a function.");
                 }
                 var fieldConditionOrFunctionName = match.Value;
-                expression = expression.Replace(fieldConditionOrFunctionName, "").Trim();
+                expression = expression.Remove(match.Index, match.Length).Trim();
                 //if there is nothing else, then it's a field
                 if (string.IsNullOrWhiteSpace(expression))
                 {
@@ -304,7 +304,7 @@ namespace reddit_for_blind.Utils
                 return false;
             }
             //the rest should be the arguments for the function
-            var arguments = token.Replace(functionName, "").Trim();
+            var arguments = token.Remove(functionMatch.Index, functionMatch.Length).Trim();
             // The factory runs at parse time, so argument errors it throws as ParsingException are
             // reported against the template line.
             step = functionsDictionary[functionName](arguments);

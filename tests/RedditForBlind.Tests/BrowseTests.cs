@@ -168,9 +168,9 @@ namespace reddit_for_blind.Tests
                 var reddit = new Reddit.RedditClient("app", "tok-alice");
                 var post = new PostTemplateContext { Post = reddit.Post("t3_p1").About(), Client = reddit };
                 var created = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc).ToLocalTime().ToString("MMM d HH:mm", new System.Globalization.CultureInfo("en-US"));
-                var render = TemplateParser.ParsePostTemplate("{posttitle}\n\n{\" by \"}\ntext\n{PostIsSelfPost ? \"Self\" : \"Link\"}\n" +
+                var render = TemplateParser.ParsePostTemplate("{posttitle}\n\n{\" by \"}\ntext\n{PostIsSelfPost ? \"PostIsSelfPost\" : \"Link\"}\n" +
                     "{PostIsLinkPost ? PostBody : \"-\"}\n{PostIsMine ? \"mine\" : PostAuthor}\n{PostHasComments ? DateTimeFormat PostCreated MMM d HH:mm : \"none\"}");
-                Assert.Equal("Older post\n by textSelf-bob" + created, render(post).Replace(Environment.NewLine, "\n"));
+                Assert.Equal("Older post\n by textPostIsSelfPost-bob" + created, render(post).Replace(Environment.NewLine, "\n"));
 
                 var errors = TemplateParser.ParsePostTemplate("{PostTitle}\n{Nope}\n{PostIsNSFW ? PostTitle}\n{PostTitle\n{PostTitle ? \"a\" : \"b\"}")(post);
                 Assert.Equal(new[] { "Line 2: The field", "Line 3: A conditional", "Line 4: Lines starting", "Line 5: In a" },
