@@ -127,9 +127,11 @@ namespace reddit_for_blind.Tests
 
         public static ITelemetry Telemetry()
         {
+            // Built as App.OnStartup builds it, but sending nothing off this machine.
             var configuration = new TelemetryConfiguration(RedditAppConstants.AppInsightsInstrumentationKey, new InMemoryChannel())
             {
-                TelemetryInitializers = { new AppInsightsScrubber() }
+                TelemetryInitializers = { new AppInsightsScrubber() },
+                DisableTelemetry = true
             };
             configuration.TelemetryProcessorChainBuilder.Use(p => new AppInsightsScrubber(p)).Build();
             return new AppInsightsTelemetry(new TelemetryClient(configuration));
