@@ -21,6 +21,11 @@ namespace reddit_for_blind
         /// Also used as the HttpListener prefix, which must end with a slash.
         /// </summary>
         public static string RedirectUri = "http://localhost:61151/";
+        /// <summary>
+        /// Reddit's sign-in server (authorize, access_token, revoke_token). REDDIT_SIGNIN_URL, when
+        /// set, points it elsewhere, such as the sign-in stand-in on this machine.
+        /// </summary>
+        public static string SignInUrl = System.Environment.GetEnvironmentVariable("REDDIT_SIGNIN_URL") ?? "https://www.reddit.com/api/v1/";
         public static string UserConfigBasePath = @"UserConfig\";
         public static string SoundsBasePath = System.IO.Path.Combine(UserConfigBasePath, "Sounds");
         public static string TemplatesBasePath = System.IO.Path.Combine(UserConfigBasePath, "Templates");

@@ -24,7 +24,7 @@ namespace reddit_for_blind
                 Dictionary<string, string> content = new Dictionary<string, string>();
                 content.Add("token", token);
                 content.Add("token_type_hint", "refresh_token");
-                var x = client.PostAsync("https://www.reddit.com/api/v1/revoke_token", new System.Net.Http.FormUrlEncodedContent(content)).Result;
+                var x = client.PostAsync(RedditAppConstants.SignInUrl + "revoke_token", new System.Net.Http.FormUrlEncodedContent(content)).Result;
                 x.EnsureSuccessStatusCode();
             }
 
@@ -38,7 +38,7 @@ namespace reddit_for_blind
             // A random state value lets the listener tell the reply to this request apart from
             // other hits on the port.
             var state = Guid.NewGuid().ToString();
-            var authorizationUrl = $"https://www.reddit.com/api/v1/authorize?client_id={RedditAppConstants.AppId}&response_type=code&state={state}&redirect_uri={System.Web.HttpUtility.UrlEncode(RedditAppConstants.RedirectUri)}&duration=permanent&scope={System.Web.HttpUtility.UrlEncode(scopes)}";
+            var authorizationUrl = $"{RedditAppConstants.SignInUrl}authorize?client_id={RedditAppConstants.AppId}&response_type=code&state={state}&redirect_uri={System.Web.HttpUtility.UrlEncode(RedditAppConstants.RedirectUri)}&duration=permanent&scope={System.Web.HttpUtility.UrlEncode(scopes)}";
 
             using (var listener = new System.Net.HttpListener())
             {
@@ -69,7 +69,7 @@ namespace reddit_for_blind
                     content.Add("grant_type", "authorization_code");
                     content.Add("code", context.Request.QueryString["code"]);
                     content.Add("redirect_uri", RedditAppConstants.RedirectUri);
-                    dynamic result = Newtonsoft.Json.JsonConvert.DeserializeObject(client.PostAsync("https://www.reddit.com/api/v1/access_token", new System.Net.Http.FormUrlEncodedContent(content)).Result.Content.ReadAsStringAsync().Result);
+                    dynamic result = Newtonsoft.Json.JsonConvert.DeserializeObject(client.PostAsync(RedditAppConstants.SignInUrl + "access_token", new System.Net.Http.FormUrlEncodedContent(content)).Result.Content.ReadAsStringAsync().Result);
                     
                     // duration=permanent in the authorize URL is what makes a refresh token come
                     // back here.

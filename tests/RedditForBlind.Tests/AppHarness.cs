@@ -244,15 +244,25 @@ namespace reddit_for_blind.Tests
         /// </summary>
         public void RecordShell(params string[] urls)
         {
-            var bin = Path.Combine(Folder, "bin");
             foreach (var name in new[] { "xdg-open", "cmd" }.Concat(urls))
-            {
-                var script = Path.Combine(bin, name);
-                Directory.CreateDirectory(Path.GetDirectoryName(script));
-                File.WriteAllText(script, "#!/bin/sh\necho \"" + (name == "cmd" || name == "xdg-open" ? "$*" : name) + "\" >> '" + Path.Combine(Folder, "opened.txt") + "'\n");
-                System.Diagnostics.Process.Start("chmod", "+x '" + script + "'").WaitForExit();
-            }
-            Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
+                OnPath(name, "echo \"" + (name == "cmd" || name == "xdg-open" ? "$*" : name) + "\" >> '" + Path.Combine(Folder, "opened.txt") + "'");
+        }
+
+        /// <summary>
+        /// Puts a `cmd` first on PATH that plays the browser: it fetches the address handed to
+        /// `cmd /c start` (its ^ escapes removed) and follows the redirects.
+        /// </summary>
+        public void PlayBrowser() => OnPath("cmd", "curl -sL \"$(echo \"$3\" | tr -d '^')\" > /dev/null");
+
+        private void OnPath(string name, string command)
+        {
+            var bin = Path.Combine(Folder, "bin");
+            var script = Path.Combine(bin, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(script));
+            File.WriteAllText(script, "#!/bin/sh\n" + command + "\n");
+            System.Diagnostics.Process.Start("chmod", "+x '" + script + "'").WaitForExit();
+            if (!Environment.GetEnvironmentVariable("PATH").StartsWith(bin + ":"))
+                Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
         }
 
         /// <summary>

@@ -1,9 +1,8 @@
 using reddit_for_blind.Enums;
 using reddit_for_blind.Managers;
-using reddit_for_blind.Windows;
 using System;
+using System.Diagnostics;
 using System.IO;
-using System.Reflection;
 using Xunit;
 using static reddit_for_blind.Tests.App;
 
@@ -50,17 +49,24 @@ namespace reddit_for_blind.Tests
         public void SignInStoresTheTokenAndOpensTheHomeMenu()
         {
             using (var app = new App(World))
+            using (var signIn = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SignIn.exe") + "\" 61152 alice")
+                { UseShellExecute = false, RedirectStandardOutput = true }))
             {
-                Assert.Equal(0, app.Run(Do(a =>
+                try
                 {
-                    var window = (AuthenticateWindow)a.Program.WindowManager.ActiveWindow;
-                    // What the sign-in window hands on once the browser sign-in gives a token.
-                    var callback = (Action<string>)typeof(AuthenticateWindow).GetField("RefreshTokenCallback", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
-                    callback("tok-alice");
-                }), ActionType.NewTab));
-                Assert.StartsWith("Welcome to Reddit for blind!", app.Spoken[0]);
-                Assert.Equal("tok-alice", File.ReadAllText(FilesManager.GetPath(PersistedID.RefreshToken)));
-                Assert.Equal("Hello, alice", app.Last);
+                    // Reddit's sign-in server is the stand-in, with alice signed in in the browser.
+                    Assert.StartsWith("Signing in alice", signIn.StandardOutput.ReadLine());
+                    RedditAppConstants.SignInUrl = "http://localhost:61152/api/v1/";
+                    app.PlayBrowser();
+                    Assert.Equal(0, app.Run(ActionType.Confirm, ActionType.NewTab));
+                    Assert.StartsWith("Welcome to Reddit for blind!", app.Spoken[0]);
+                    Assert.Equal("tok-alice", File.ReadAllText(FilesManager.GetPath(PersistedID.RefreshToken)));
+                    Assert.Equal("Hello, alice", app.Last);
+                }
+                finally
+                {
+                    signIn.Kill();
+                }
             }
         }
 
