@@ -53,9 +53,11 @@ namespace reddit_for_blind
 
                 HttpListenerContext context = listener.GetContext();
 
-                // Requests whose state differs are ignored and the listener keeps waiting.
-                while (!context.Request.QueryString["state"].Equals(state))
+                // Requests whose state differs or is missing are answered empty and the listener
+                // keeps waiting.
+                while (context.Request.QueryString["state"] != state)
                 {
+                    context.Response.Close();
                     context = listener.GetContext();
                 }
 
@@ -77,7 +79,10 @@ namespace reddit_for_blind
                 }
 
                 context.Response.StatusCode = 200;
-                byte[] msg = Encoding.UTF8.GetBytes("<html><h1>Success</h1><br />It worked. Your refresh token is now stored locally on your computer next to reddit for blind executable. You can close this window.</html>");
+                // Without a refresh token (access denied or the code refused) the page says so.
+                byte[] msg = Encoding.UTF8.GetBytes(refreshToken == null
+                    ? "<html><h1>Failed</h1><br />No refresh token was granted. Go back to reddit for blind and press enter to try again.</html>"
+                    : "<html><h1>Success</h1><br />It worked. Your refresh token is now stored locally on your computer next to reddit for blind executable. You can close this window.</html>");
                 context.Response.ContentLength64 = msg.Length;
                 context.Response.OutputStream.Write(msg, 0, msg.Length);
                 context.Response.OutputStream.Close();

@@ -44,9 +44,9 @@ namespace reddit_for_blind
 
         public void RepeatSinceLastCleared()
         {
-            // Read before ClearAndWrite empties History. The repeated text then becomes the new
-            // history.
-            var last = History.ToString();
+            // Read before ClearAndWrite empties History, without the line end it adds again. The
+            // repeated text then becomes the new history.
+            var last = History.ToString().TrimEnd('\r', '\n');
             ClearAndWrite(last);
         }
     }

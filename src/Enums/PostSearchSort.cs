@@ -3,8 +3,7 @@ using System.Runtime.Serialization;
 namespace reddit_for_blind.Enums
 {
     /// <summary>
-    /// The Hot value is serialized with trailing spaces exactly as written, so any comparison on it
-    /// has to match those spaces too.
+    /// The EnumMember strings are the values written to the settings file.
     /// </summary>
     public enum PostSearchSort
     {
@@ -14,7 +13,7 @@ namespace reddit_for_blind.Enums
         Top,
         [EnumMember(Value = "new")]
         New,
-        [EnumMember(Value = "hot    ")]
+        [EnumMember(Value = "hot")]
         Hot,
         [EnumMember(Value = "comments")]
         Comments

@@ -41,7 +41,7 @@ namespace reddit_for_blind.Managers
         private void FileChanged(object sender, FileSystemEventArgs e)
         {
             // Up to 5 attempts, 500 ms apart, so a file still being written gets about 2 seconds
-            // to become readable. If every attempt throws IOException, listeners are not told and
+            // to become readable and whole. If every attempt fails, listeners are not told and
             // the cache entry stays removed until the next Load.
             for (int x = 0; x < 5; x++)
                 try
@@ -110,7 +110,7 @@ namespace reddit_for_blind.Managers
                   break;
 
                 }
-                catch (IOException)
+                catch (Exception ex) when (ex is IOException || ex is JsonException || ex is ArgumentException)
                 {
                     //A race condition _can_ exist here. Retrying is about as solid as it gets until a better way is found.
                     Thread.Sleep(500);

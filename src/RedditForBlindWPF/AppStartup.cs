@@ -42,7 +42,11 @@ namespace RedditForBlindWPF
 			telemetry.SetSessionID(Guid.NewGuid().ToString());
 			telemetry.SetApplicationVersion(RedditAppConstants.Version);
 			// Debug runs are marked through this property rather than by using a separate key.
+#if DEBUG
+			telemetry.AddOrUpdateContextProperties(PropertyNames.IsDebug, "true");
+#else
 			telemetry.AddOrUpdateContextProperties(PropertyNames.IsDebug, "false");
+#endif
 			telemetry.TrackEvent(EventNames.Startup);
 			Telemetry = telemetry;
 

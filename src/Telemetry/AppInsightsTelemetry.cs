@@ -103,7 +103,7 @@ namespace reddit_for_blind.Telemetry
                         metrics.Add(propertyName, byteValue);
                         break;
                     default:
-                        throw new NotSupportedException(message: $"Telemetry value must be string or double, instead got {propertyValues[kvp+1].GetType()}");
+                        throw new NotSupportedException(message: $"Telemetry value must be string or double, instead got {propertyValues[kvp+1]?.GetType()}");
                 }
             }
 

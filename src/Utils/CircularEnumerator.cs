@@ -32,10 +32,10 @@ namespace reddit_for_blind.Utils
 
         public bool MovePrevious()
         {
-            // From position 0 it wraps to Count-1 and returns false. With Count 3 and position 0:
-            // (0-1+3)%3 = 2.
+            // From position 0, or the start position -1, it goes to Count-1; from 0 it returns
+            // false. With Count 3 and position 0: (0-1+3)%3 = 2.
             bool canChange = pos != 0;
-            pos = (pos - 1 + items.Count) % items.Count;
+            pos = (Math.Max(pos, 0) - 1 + items.Count) % items.Count;
             return canChange;
         }
 

@@ -680,7 +680,7 @@ namespace reddit_for_blind.Utils
             }
             // Both values are midnight dates, so the difference is a whole number of days. Below
             // 1.1 means exactly one day back, and the margin only absorbs rounding.
-            if ((now.Date - dt.Date).TotalDays < 1.1)
+            if (dt.Date < now.Date && (now.Date - dt.Date).TotalDays < 1.1)
             {
                 sb.Append("yesterday at ");
                 DateTimeFormat(sb, dt, "hh:mm tt");

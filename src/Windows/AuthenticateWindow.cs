@@ -33,13 +33,19 @@ namespace reddit_for_blind.Windows
 
         /// <summary>
         /// Runs the browser authorization for this fixed scope list and hands the resulting token
-        /// to the callback; always reports the confirmation as handled.
+        /// to the callback, or reads the welcome again when none was granted; always reports the
+        /// confirmation as handled.
         /// </summary>
         public bool Confirm()
         {
             // The scope string is passed as one space-separated list; removing a scope limits what
             // the signed-in session may do.
             var token = rtHelper.GenerateToken("creddits modcontributors modmail modconfig subscribe structuredstyles vote wikiedit mysubreddits submit modlog modposts modflair save modothers read privatemessages report identity livemanage account modtraffic wikiread edit modwiki modself history flair");
+            if (token == null)
+            {
+                Activate();
+                return true;
+            }
             RefreshTokenCallback(token);
             return true;
         }

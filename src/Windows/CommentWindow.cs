@@ -770,7 +770,7 @@ namespace reddit_for_blind.Windows
                     return false;
                 }
                 Comment.Edit(text);
-                Comment.About();
+                Comment = Comment.About();
                 Activate();
                 return true;
             }

@@ -745,7 +745,7 @@ namespace reddit_for_blind.Windows
                     return false;
                 }
                 p.Edit(body);
-                Post.About();
+                Post = Post.About();
                 Activate();
                 return true;
             }

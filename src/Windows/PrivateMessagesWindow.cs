@@ -183,13 +183,14 @@ namespace reddit_for_blind.Windows
         public List<Reddit.Things.Message> LoadInboxBefore(Reddit.Things.Message message)
         {
             // This uses the library's before/after paging keyed on the boundary message's
-            // Fullname, fetching up to 100 messages per page.
+            // Fullname, fetching up to 100 messages per page. With no boundary message (an empty
+            // mailbox) the after loaders fetch the first page.
             return Reddit.Account.Messages.GetMessagesInbox(true, limit: 100, before: message.Fullname);
         }
 
         public List<Reddit.Things.Message> LoadInboxAfter(Reddit.Things.Message message)
         {
-            return Reddit.Account.Messages.GetMessagesInbox(true, limit: 100, after: message.Fullname);
+            return Reddit.Account.Messages.GetMessagesInbox(true, limit: 100, after: message?.Fullname);
         }
         
         /// <summary>
@@ -202,7 +203,7 @@ namespace reddit_for_blind.Windows
 
         public List<Reddit.Things.Message> LoadUnreadAfter(Reddit.Things.Message message)
         {
-            return Reddit.Account.Messages.GetMessagesUnread(true, limit: 25, after: message.Fullname);
+            return Reddit.Account.Messages.GetMessagesUnread(true, limit: 25, after: message?.Fullname);
         }
 
         public List<Reddit.Things.Message> LoadSentBefore(Reddit.Things.Message message)
@@ -212,7 +213,7 @@ namespace reddit_for_blind.Windows
 
         public List<Reddit.Things.Message> LoadSentAfter(Reddit.Things.Message message)
         {
-            return Reddit.Account.Messages.GetMessagesSent(true, limit: 100, after: message.Fullname);
+            return Reddit.Account.Messages.GetMessagesSent(true, limit: 100, after: message?.Fullname);
         }
         #endregion
 
@@ -624,7 +625,7 @@ namespace reddit_for_blind.Windows
 
         public bool GoToUserProfile()
         {
-            if (!IsActive)
+            if (!IsActive || Inbox == null || !Inbox.HasItems())
             {
                 return false;
             }

@@ -250,9 +250,10 @@ namespace reddit_for_blind.Tests
 
         /// <summary>
         /// Puts a `cmd` first on PATH that plays the browser: it fetches the address handed to
-        /// `cmd /c start` (its ^ escapes removed) and follows the redirects.
+        /// `cmd /c start` (its ^ escapes removed), follows the redirects and keeps the page it
+        /// ends on for Opened.
         /// </summary>
-        public void PlayBrowser() => OnPath("cmd", "curl -sL \"$(echo \"$3\" | tr -d '^')\" > /dev/null");
+        public void PlayBrowser() => OnPath("cmd", "curl -sL \"$(echo \"$3\" | tr -d '^')\" >> '" + Path.Combine(Folder, "opened.txt") + "'");
 
         private void OnPath(string name, string command)
         {

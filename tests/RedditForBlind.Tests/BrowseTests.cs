@@ -83,7 +83,7 @@ namespace reddit_for_blind.Tests
                 Assert.Equal(0, app.Run(SwitchSubreddit, "csharp", NavigateDown, NavigateDown, Edit, "Second text", Delete,
                     NavigateDown, Template2, Template3, Template5, MakeTemplate4Default, NavigateUp, NavigateDown, Template1,
                     UpVote, DownVote, ResetVote, SaveOrUnsavePost, SaveOrUnsavePost, CrossPost, "cooking", CrossPostUncredited, "cooking",
-                    CycleLinks, CycleLinks, CycleLinksBackwards, OpenOnline, Cancel,
+                    CycleLinks, CycleLinks, CycleLinksBackwards, OpenOnline, Cancel, CycleLinksBackwards,
                     QuickReply, "Nice post", NavigateRight, ChangeSort, Cancel, ChangeSort, NavigateUp, Confirm, NavigateLeft,
                     SendPrivateMessageToThisUser, "Subj", "Body", GoToUserProfile));
                 app.SaidInOrder("My draft\nPosted by alice", "Second text", "Post deleted",
@@ -91,7 +91,7 @@ namespace reddit_for_blind.Tests
                     "Older post\nPosted on December 1, 2026 by bob", "Post template 4 is now default.", "My draft", "Older post", "Older post\nPosted by bob",
                     "Upvoted", "Downvoted", "Vote resetted", "Post saved.", "Post removed from saved list.",
                     "Cross post to R/", "Older post", "Cross post to R/", "Older post",
-                    "docs & more (https://example.org/docs?a=1&b=2)", "spec (https://example.org/spec)", "docs & more (",
+                    "docs & more (https://example.org/docs?a=1&b=2)", "spec (https://example.org/spec)", "docs & more (", "spec (https://example.org/spec)",
                     "Type reply", "alice: Nice post", "New", "alice: Nice post", "New", "Top", "carol: Top comment", "Older post",
                     "Send a private message to U/bob. Enter subject", "Enter Body", "U/bob's page");
                 // Once template 4 (the title alone) is the default, each post is read by it.

@@ -261,6 +261,8 @@ namespace reddit_for_blind.Tests
                 files.LoadAllFiles();
                 Assert.Contains("\"MonitorSpeed\": \"slow\"", File.ReadAllText(UserFile(PersistedID.UserSettings)));
                 Assert.Equal(MonitorSpeed.Slow, files.Load<UserSettings>(PersistedID.UserSettings).MonitorSpeed);
+                files.Store(PersistedID.UserSettings, new UserSettings { DefaultPostSearchSort = PostSearchSort.Hot });
+                Assert.Contains("\"DefaultPostSearchSort\": \"hot\"", File.ReadAllText(UserFile(PersistedID.UserSettings)));
             }
         }
     }

@@ -121,6 +121,19 @@ namespace reddit_for_blind.Tests
         }
 
         /// <summary>
+        /// With no mail the messages say so, and the message actions have nothing to act on.
+        /// </summary>
+        [Fact]
+        public void EmptyMailboxHasNoAuthorToGoTo()
+        {
+            using (var app = Start(""))
+            {
+                Assert.Equal(0, app.Run(NavigateDown, NavigateDown, Confirm, GoToUserProfile));
+                Assert.Equal("No messages", app.Last);
+            }
+        }
+
+        /// <summary>
         /// Tab completes to the first match, Tab again cycles and wraps, Shift+Tab goes back; a new
         /// query starts over; no match leaves the text as typed.
         /// </summary>

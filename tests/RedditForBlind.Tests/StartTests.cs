@@ -45,26 +45,40 @@ namespace reddit_for_blind.Tests
             }
         }
 
+        /// <summary>
+        /// Starts the sign-in stand-in with the user signed in in the browser, once it listens.
+        /// </summary>
+        static Process SignIn(int port, string user)
+        {
+            var process = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SignIn.exe") + $"\" {port} {user}")
+                { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.StartsWith("Signing in " + user, process.StandardOutput.ReadLine());
+            return process;
+        }
+
         [Fact]
         public void SignInStoresTheTokenAndOpensTheHomeMenu()
         {
             using (var app = new App(World))
-            using (var signIn = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SignIn.exe") + "\" 61152 alice")
-                { UseShellExecute = false, RedirectStandardOutput = true }))
+            using (var refused = SignIn(61153, "nobody"))
+            using (var signIn = SignIn(61152, "alice"))
             {
                 try
                 {
-                    // Reddit's sign-in server is the stand-in, with alice signed in in the browser.
-                    Assert.StartsWith("Signing in alice", signIn.StandardOutput.ReadLine());
-                    RedditAppConstants.SignInUrl = "http://localhost:61152/api/v1/";
+                    // Reddit's sign-in server is the stand-in: first with nobody, who gets no token,
+                    // then with alice signed in in the browser.
+                    RedditAppConstants.SignInUrl = "http://localhost:61153/api/v1/";
                     app.PlayBrowser();
-                    Assert.Equal(0, app.Run(ActionType.Confirm, ActionType.NewTab));
-                    Assert.StartsWith("Welcome to Reddit for blind!", app.Spoken[0]);
+                    Assert.Equal(0, app.Run(ActionType.Confirm, Do(a => RedditAppConstants.SignInUrl = "http://localhost:61152/api/v1/"),
+                        ActionType.Confirm, ActionType.NewTab));
+                    Assert.Equal(2, app.Spoken.FindAll(s => s.StartsWith("Welcome to Reddit for blind!")).Count);
+                    Assert.Matches("(?s)<h1>Failed</h1>.*<h1>Success</h1>", app.Opened("Success"));
                     Assert.Equal("tok-alice", File.ReadAllText(FilesManager.GetPath(PersistedID.RefreshToken)));
                     Assert.Equal("Hello, alice", app.Last);
                 }
                 finally
                 {
+                    refused.Kill();
                     signIn.Kill();
                 }
             }
